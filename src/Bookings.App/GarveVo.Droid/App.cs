@@ -20,6 +20,8 @@ namespace GarveVo
 			else
 			{
 				Application.Current.Properties["accountType"] = "Guest";
+				Application.Current.Properties["user"] = "";
+				Application.Current.Properties["pass"] = "";
 				MainPage = new NavigationPage(new MainPage("null","null","Guest")) { BarBackgroundColor = Color.FromHex("#0080cc"), BarTextColor = Color.White };
 			}
 		}

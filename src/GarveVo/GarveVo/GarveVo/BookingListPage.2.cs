@@ -3,8 +3,6 @@ using Xamarin.Forms;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Acr.UserDialogs;
 
 namespace GarveVo

@@ -1,0 +1,7 @@
+namespace GarveVo
+{
+	public interface IClipboardService
+	{
+		void CopyToClipboard(string text);
+	}
+}
