@@ -1,0 +1,112 @@
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GarveVo.Tests
+{
+	public class AccountTests : AppTest
+	{
+		[Fact]
+		public void LogInOpensTheRolesHomePageAndTheNextStartStaysSignedIn()
+		{
+			LogIn("dave@contoso.example", "2222");
+			Assert.Equal("screen: Metro Cabs: Jobs | Contacts | Account", LastScreen);
+			var first = Application.Current;
+
+			Start();
+
+			Assert.NotSame(first, Application.Current);
+			Assert.True(Shown("Jobs"));
+		}
+
+		[Fact]
+		public void WrongAccessCodeShowsAProblemAndStaysOnLogin()
+		{
+			LogIn("dave@contoso.example", "9999");
+
+			Assert.Contains("alert: There was a problem communicating with the server. Please try again later.", Phone.Log);
+			Assert.Equal("Login", Title);
+		}
+
+		[Theory]
+		[InlineData(true, "Jobs")]
+		[InlineData(false, "Bookings")]
+		public void SignUpThenLogInWithTheMailedCode(bool driver, string first)
+		{
+			Start();
+			Phone.Tap("Partner");
+			Phone.Tap("Sign Up");
+			Type("First name", "Rita");
+			Type("Surname", "Kovacs");
+			Type("E-mail", "rita@example.test");
+			Type("Phone", "+44 7700900999");
+			Type("Company", "Fabrikam Tours");
+			Phone.Do(() => Phone.Find<SwitchCell>().On = driver);
+
+			Phone.Tap("Sign Up");
+
+			Assert.Contains("alert: Success: Your registration has been succesful. We will e-mail you your access code shortly.", Phone.Log);
+			Assert.Equal("Login", Title);
+			Type("e-mail", "rita@example.test");
+			Type("Access code", Store.Mail.Single().Split(' ').Last());
+			Phone.Tap("Login");
+			Assert.Equal("screen: Metro Cabs: " + first + " | Contacts | Account", LastScreen);
+		}
+
+		[Fact]
+		public void AccountEditIsSavedAndSignOutGoesToTheGuestHomePage()
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			Phone.Tap("Account");
+			Assert.True(Shown("Alice"));
+			Assert.False(Shown("Update"));
+			Assert.False(Shown("Driver account"));
+
+			Phone.Tap("First Name");
+			Phone.Answer("Alicia");
+			Phone.Tap("Update");
+			Assert.Contains("toast: Your account details have been updated.", Phone.Log);
+			Phone.Back();
+			Phone.Tap("Account");
+			Assert.True(Shown("Alicia"));
+
+			Phone.Tap("Sign-out");
+			Assert.Equal("screen: Metro Cabs: My Trip | Contacts | Partner", LastScreen);
+		}
+
+		[Fact]
+		public void CancelledPromptKeepsTheValue()
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			Phone.Tap("Account");
+
+			Phone.Tap("Surname");
+			Phone.Answer(null);
+
+			Assert.True(Shown("Morgan"));
+		}
+
+		[Fact]
+		public void DriverAccountTextsAndDatesAreSaved()
+		{
+			LogIn("dave@contoso.example", "2222");
+			Phone.Tap("Account");
+			Phone.Tap("Driver account");
+			Assert.True(Shown("Dave P"));
+			Assert.True(Shown("07-June-1985"));
+
+			Phone.Tap("Professional name");
+			Phone.Answer("Davey");
+			Phone.Tap("Date of birth");
+			Phone.PickDate(new System.DateTime(1986, 7, 8));
+			Phone.Tap("Update");
+			Assert.Contains("toast: Your account details have been updated.", Phone.Log);
+
+			Phone.Back();
+			Phone.Tap("Driver account");
+			Assert.True(Shown("Davey"));
+			Assert.True(Shown("08-July-1986"));
+			Assert.True(Shown("30-September-2027"));
+		}
+	}
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Android.App;
+using BookingServer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarveVo.Tests
+{
+	// Each test starts on a new phone, beside a new booking service that holds the seed records.
+	public abstract class AppTest : IDisposable
+	{
+		protected static readonly DateTime Day1 = new DateTime(2026, 3, 14);
+		protected static readonly DateTime Day2 = new DateTime(2026, 3, 15);
+		protected readonly Store Store;
+		readonly WebApplication service;
+
+		protected AppTest()
+		{
+			Phone.Reset();
+			service = BookingService.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
+			service.StartAsync().GetAwaiter().GetResult();
+			HttpClient.DefaultProxy = new WebProxy(service.Urls.First());
+			Store = service.Services.GetRequiredService<Store>();
+		}
+
+		public void Dispose() => service.DisposeAsync().AsTask().GetAwaiter().GetResult();
+
+		// What the phone does when the app's icon is touched.
+		protected static void Start()
+		{
+			var activity = new GarveVo.Droid.MainActivity();
+			var phone = new Instrumentation();
+			phone.CallActivityOnCreate(activity, null);
+			phone.CallActivityOnStart(activity);
+		}
+
+		protected static void LogIn(string email, string code)
+		{
+			Start();
+			Phone.Tap("Partner");
+			Type("e-mail", email);
+			Type("Access code", code);
+			Phone.Tap("Login");
+		}
+
+		// From the home page, the bookings or jobs of that day; then, optionally, one booking's details.
+		protected static void OpenDay(string button, DateTime day, string booking = null)
+		{
+			Phone.Tap(button);
+			Phone.Tap(DateTime.Now.ToString("dd-MMMM-yyyy"));
+			Phone.PickDate(day);
+			if (booking != null)
+				Phone.Tap(booking);
+		}
+
+		protected static void Type(string field, string text) => Phone.Do(() =>
+		{
+			switch (Phone.Find<BindableObject>(field))
+			{
+				case Entry entry: entry.Text = text; break;
+				case EntryCell cell: cell.Text = text; break;
+				case SearchBar bar: bar.Text = text; break;
+			}
+		});
+
+		protected static bool Shown(string text)
+		{
+			try
+			{
+				Phone.Find<BindableObject>(text);
+				return true;
+			}
+			catch (InvalidOperationException)
+			{
+				return false;
+			}
+		}
+
+		protected static string Title => Phone.Screen.Title;
+		protected static string LastScreen => Phone.Log.Last(line => line.StartsWith("screen: "));
+		protected static string Clipboard => ((Android.Content.ClipboardManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ClipboardService)).Text;
+	}
+}

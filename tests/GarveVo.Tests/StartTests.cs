@@ -1,0 +1,50 @@
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GarveVo.Tests
+{
+	public class StartTests : AppTest
+	{
+		[Fact]
+		public void FirstStartShowsTheGuestHomePage()
+		{
+			Start();
+
+			Assert.Equal("screen: Metro Cabs: My Trip | Contacts | Partner", LastScreen);
+		}
+
+		[Theory]
+		[InlineData("Driver", "Jobs")]
+		[InlineData("Admin", "Bookings")]
+		public async Task SavedSessionOpensOnTheRolesHomePage(string accountType, string first)
+		{
+			Start();
+			Application.Current.Properties["user"] = "someone@metrocabs.example";
+			Application.Current.Properties["pass"] = "1234";
+			Application.Current.Properties["accountType"] = accountType;
+			await Application.Current.SavePropertiesAsync();
+
+			Start();
+
+			Assert.Equal("screen: Metro Cabs: " + first + " | Contacts | Account", LastScreen);
+		}
+
+		[Fact]
+		public void SignUpWithAnEmptyFieldAsksForAllFields()
+		{
+			Start();
+			Phone.Tap("Partner");
+			Phone.Tap("Sign Up");
+			Type("First name", "Rita");
+			Type("Surname", "Kovacs");
+			Type("E-mail", "rita@example.test");
+			Type("Phone", "+44 7700900999");
+
+			Phone.Tap("Sign Up");
+
+			Assert.Equal("alert: Error: Please fill in all fields", Phone.Log[^1]);
+			Assert.Equal("Sign Up", Title);
+		}
+	}
+}
