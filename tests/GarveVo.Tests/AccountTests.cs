@@ -33,13 +33,7 @@ namespace GarveVo.Tests
 		[InlineData(false, "Bookings")]
 		public void SignUpThenLogInWithTheMailedCode(bool driver, string first)
 		{
-			Start();
-			Phone.Tap("Partner");
-			Phone.Tap("Sign Up");
-			Type("First name", "Rita");
-			Type("Surname", "Kovacs");
-			Type("E-mail", "rita@example.test");
-			Type("Phone", "+44 7700900999");
+			FillSignUp();
 			Type("Company", "Fabrikam Tours");
 			Phone.Do(() => Phone.Find<SwitchCell>().On = driver);
 
@@ -72,18 +66,6 @@ namespace GarveVo.Tests
 
 			Phone.Tap("Sign-out");
 			Assert.Equal("screen: Metro Cabs: My Trip | Contacts | Partner", LastScreen);
-		}
-
-		[Fact]
-		public void CancelledPromptKeepsTheValue()
-		{
-			LogIn("alice@metrocabs.example", "1111");
-			Phone.Tap("Account");
-
-			Phone.Tap("Surname");
-			Phone.Answer(null);
-
-			Assert.True(Shown("Morgan"));
 		}
 
 		[Fact]

@@ -50,6 +50,18 @@ namespace GarveVo.Tests
 			Phone.Tap("Login");
 		}
 
+		// From the guest home page, the Sign Up page with all fields but the company filled in.
+		protected static void FillSignUp()
+		{
+			Start();
+			Phone.Tap("Partner");
+			Phone.Tap("Sign Up");
+			Type("First name", "Rita");
+			Type("Surname", "Kovacs");
+			Type("E-mail", "rita@example.test");
+			Type("Phone", "+44 7700900999");
+		}
+
 		// From the home page, the bookings or jobs of that day; then, optionally, one booking's details.
 		protected static void OpenDay(string button, DateTime day, string booking = null)
 		{

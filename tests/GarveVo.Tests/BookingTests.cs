@@ -8,6 +8,8 @@ namespace GarveVo.Tests
 {
 	public class BookingTests : AppTest
 	{
+		static string[] Refs() => Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF).ToArray();
+
 		[Fact]
 		public void AdminSeesTheDaysBookingsAndReloadsThem()
 		{
@@ -19,7 +21,7 @@ namespace GarveVo.Tests
 			Phone.PickDate(Day1);
 
 			Assert.False(Shown("There's no services on the selected day"));
-			Assert.Equal(new[] { "MC10101", "MC10102", "MC10103", "MC10104" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10101", "MC10102", "MC10103", "MC10104" }, Refs());
 			Assert.True(Shown("Viano | Porter"));
 			Assert.True(Shown("14-Mar-2026"));
 			Assert.Equal(Color.FromHex("#ccb200"), Phone.Find<Label>("PENDING").BackgroundColor);
@@ -63,7 +65,7 @@ namespace GarveVo.Tests
 
 			OpenDay("Bookings", Day1);
 
-			Assert.Equal(new[] { "MC10101", "MC10103" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10101", "MC10103" }, Refs());
 			Assert.True(Shown("CONFIRMED"));
 		}
 
@@ -94,7 +96,7 @@ namespace GarveVo.Tests
 			Assert.True(Shown("Next month"));
 			Phone.Do(() => Phone.Find<Entry>().Text = "smith");
 			Phone.Tap("Search");
-			Assert.Equal(new[] { "MC10101", "MC10108" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10101", "MC10108" }, Refs());
 
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Picker>().SelectedIndex = 1);
@@ -102,14 +104,14 @@ namespace GarveVo.Tests
 			Phone.Do(() => Phone.Find<Slider>().Value = 0);
 			Assert.True(Shown("Past year"));
 			Phone.Tap("Search");
-			Assert.Equal(new[] { "MC10104" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10104" }, Refs());
 
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Picker>().SelectedIndex = 2);
 			Phone.Do(() => Phone.Find<Entry>("Touroperator's Ref").Text = "NWH77");
 			Phone.Do(() => Phone.Find<Slider>().Value = 8);
 			Phone.Tap("Search");
-			Assert.Equal(new[] { "MC10102", "MC10104", "MC10106", "MC10109" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10102", "MC10104", "MC10106", "MC10109" }, Refs());
 		}
 
 		[Fact]
@@ -124,7 +126,7 @@ namespace GarveVo.Tests
 
 			Phone.Tap("Search");
 
-			Assert.Equal(new[] { "MC10102", "MC10104", "MC10106", "MC10109" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10102", "MC10104", "MC10106", "MC10109" }, Refs());
 		}
 
 		[Fact]
@@ -143,7 +145,7 @@ namespace GarveVo.Tests
 			Type("Reference number", "mc10101");
 			Phone.Tap("Search");
 			Assert.Equal("My Trip", Title);
-			Assert.Equal(new[] { "MC10101" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10101" }, Refs());
 
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Switch>("[off]").IsToggled = true);
@@ -154,7 +156,7 @@ namespace GarveVo.Tests
 
 			Type("Name", "garcia");
 			Phone.Tap("Search");
-			Assert.Equal(new[] { "MC10102" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10102" }, Refs());
 		}
 
 		[Theory]
@@ -301,7 +303,7 @@ namespace GarveVo.Tests
 			Phone.Tap("View Booking");
 
 			Assert.Equal("Bookings", Title);
-			Assert.Equal(new[] { "MC10103" }, Phone.Find<ListView>().ItemsSource.Cast<Booking>().Select(b => b.REF));
+			Assert.Equal(new[] { "MC10103" }, Refs());
 		}
 
 		[Fact]

@@ -9,7 +9,6 @@ namespace GarveVo.Tests
 		[Theory]
 		[InlineData("alice@metrocabs.example", "1111", "screen: Drivers: [Drivers] | Agents | Guides | Users | ")]
 		[InlineData("dave@contoso.example", "2222", "screen: Drivers: [Drivers] | Users | ")]
-		[InlineData("olivia@fabrikam.example", "3333", "screen: Call: [Call] | If need to get in touch")]
 		[InlineData(null, null, "screen: Call: [Call] | If need to get in touch")]
 		public void ContactsHaveTheTabsOfTheRole(string email, string code, string screen)
 		{

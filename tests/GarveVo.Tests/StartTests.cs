@@ -33,13 +33,7 @@ namespace GarveVo.Tests
 		[Fact]
 		public void SignUpWithAnEmptyFieldAsksForAllFields()
 		{
-			Start();
-			Phone.Tap("Partner");
-			Phone.Tap("Sign Up");
-			Type("First name", "Rita");
-			Type("Surname", "Kovacs");
-			Type("E-mail", "rita@example.test");
-			Type("Phone", "+44 7700900999");
+			FillSignUp();
 
 			Phone.Tap("Sign Up");
 
