@@ -2,7 +2,6 @@
 // Then a person uses the app by typing one line an action (see README.md); the phone prints what it shows.
 using System;
 using System.Globalization;
-using System.Linq;
 using Android.App;
 using Xamarin.Forms;
 
@@ -23,8 +22,7 @@ while ((line = Console.ReadLine()) != null)
 			case "tap": Phone.Tap(text); break;
 			case "type":
 				var field = text.Split(" = ", 2);
-				var entry = Phone.Find<BindableObject>(field[0]);
-				Phone.Do(() => ((dynamic)entry).Text = field[1]);
+				Phone.Type(field[0], field[1]);
 				break;
 			case "toggle":
 				var toggle = Phone.Find<BindableObject>(text);

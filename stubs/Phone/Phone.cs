@@ -85,6 +85,18 @@ namespace Xamarin.Forms
 
 		public static void Tap(string text) => Tap(Find<BindableObject>(text));
 
+		// Types into the first entry, entry cell or search bar on the screen that shows the field's text or placeholder.
+		public static void Type(string field, string text) => Do(() =>
+		{
+			switch (Visible(Screen).Select(path => path.Last()).FirstOrDefault(e => e is Entry or EntryCell or SearchBar && e.Texts().Contains(field)))
+			{
+				case Entry entry: entry.Text = text; break;
+				case EntryCell cell: cell.Text = text; break;
+				case SearchBar bar: bar.Text = text; break;
+				default: throw new InvalidOperationException("No field on the screen: " + field);
+			}
+		});
+
 		// Chooses a date in the date dialog that a focused DatePicker opened, and closes the dialog.
 		public static void PickDate(DateTime date) => Do(() =>
 		{
@@ -179,10 +191,11 @@ namespace Xamarin.Forms
 				SetSynchronizationContext(this);
 				try
 				{
+					bool busy() => running > (waitingForPerson() ? 1 : 0);
 					action();
-					while (work.TryTake(out var next) || running > (waitingForPerson() ? 1 : 0) && work.TryTake(out next, TimeSpan.FromSeconds(30)))
+					while (work.TryTake(out var next) || busy() && work.TryTake(out next, TimeSpan.FromSeconds(30)))
 						next();
-					if (running > (waitingForPerson() ? 1 : 0))
+					if (busy())
 						throw new TimeoutException("The app is still busy after 30 seconds.");
 				}
 				finally

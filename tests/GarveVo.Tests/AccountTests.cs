@@ -34,15 +34,15 @@ namespace GarveVo.Tests
 		public void SignUpThenLogInWithTheMailedCode(bool driver, string first)
 		{
 			FillSignUp();
-			Type("Company", "Fabrikam Tours");
+			Phone.Type("Company", "Fabrikam Tours");
 			Phone.Do(() => Phone.Find<SwitchCell>().On = driver);
 
 			Phone.Tap("Sign Up");
 
 			Assert.Contains("alert: Success: Your registration has been succesful. We will e-mail you your access code shortly.", Phone.Log);
 			Assert.Equal("Login", Title);
-			Type("e-mail", "rita@example.test");
-			Type("Access code", Store.Mail.Single().Split(' ').Last());
+			Phone.Type("e-mail", "rita@example.test");
+			Phone.Type("Access code", Store.Mail.Single().Split(' ').Last());
 			Phone.Tap("Login");
 			Assert.Equal("screen: Metro Cabs: " + first + " | Contacts | Account", LastScreen);
 		}

@@ -45,8 +45,8 @@ namespace GarveVo.Tests
 		{
 			Start();
 			Phone.Tap("Partner");
-			Type("e-mail", email);
-			Type("Access code", code);
+			Phone.Type("e-mail", email);
+			Phone.Type("Access code", code);
 			Phone.Tap("Login");
 		}
 
@@ -56,10 +56,10 @@ namespace GarveVo.Tests
 			Start();
 			Phone.Tap("Partner");
 			Phone.Tap("Sign Up");
-			Type("First name", "Rita");
-			Type("Surname", "Kovacs");
-			Type("E-mail", "rita@example.test");
-			Type("Phone", "+44 7700900999");
+			Phone.Type("First name", "Rita");
+			Phone.Type("Surname", "Kovacs");
+			Phone.Type("E-mail", "rita@example.test");
+			Phone.Type("Phone", "+44 7700900999");
 		}
 
 		// From the home page, the bookings or jobs of that day; then, optionally, one booking's details.
@@ -71,16 +71,6 @@ namespace GarveVo.Tests
 			if (booking != null)
 				Phone.Tap(booking);
 		}
-
-		protected static void Type(string field, string text) => Phone.Do(() =>
-		{
-			switch (Phone.Find<BindableObject>(field))
-			{
-				case Entry entry: entry.Text = text; break;
-				case EntryCell cell: cell.Text = text; break;
-				case SearchBar bar: bar.Text = text; break;
-			}
-		});
 
 		protected static bool Shown(string text)
 		{

@@ -94,13 +94,13 @@ namespace GarveVo.Tests
 			Phone.Do(() => Phone.Find<Slider>().Value = 6.6);
 			Assert.Equal(7, Phone.Find<Slider>().Value);
 			Assert.True(Shown("Next month"));
-			Phone.Do(() => Phone.Find<Entry>().Text = "smith");
+			Phone.Type("", "smith");
 			Phone.Tap("Search");
 			Assert.Equal(new[] { "MC10101", "MC10108" }, Refs());
 
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Picker>().SelectedIndex = 1);
-			Phone.Do(() => Phone.Find<Entry>("Summit Voyages Ref").Text = "10104");
+			Phone.Type("Summit Voyages Ref", "10104");
 			Phone.Do(() => Phone.Find<Slider>().Value = 0);
 			Assert.True(Shown("Past year"));
 			Phone.Tap("Search");
@@ -108,7 +108,7 @@ namespace GarveVo.Tests
 
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Picker>().SelectedIndex = 2);
-			Phone.Do(() => Phone.Find<Entry>("Touroperator's Ref").Text = "NWH77");
+			Phone.Type("Touroperator's Ref", "NWH77");
 			Phone.Do(() => Phone.Find<Slider>().Value = 8);
 			Phone.Tap("Search");
 			Assert.Equal(new[] { "MC10102", "MC10104", "MC10106", "MC10109" }, Refs());
@@ -137,12 +137,12 @@ namespace GarveVo.Tests
 			Phone.Tap(DateTime.Now.ToString("dd-MMMM-yyyy"));
 			Phone.PickDate(Day1);
 
-			Type("Reference number", "MC10");
+			Phone.Type("Reference number", "MC10");
 			Phone.Tap("Search");
 			Assert.Equal("alert: Warning: The reference number must be 5 characters or more", Phone.Log[^1]);
 			Assert.IsType<ClientSearchPage>(Phone.Screen);
 
-			Type("Reference number", "mc10101");
+			Phone.Type("Reference number", "mc10101");
 			Phone.Tap("Search");
 			Assert.Equal("My Trip", Title);
 			Assert.Equal(new[] { "MC10101" }, Refs());
@@ -150,11 +150,11 @@ namespace GarveVo.Tests
 			Phone.Back();
 			Phone.Do(() => Phone.Find<Switch>("[off]").IsToggled = true);
 			Assert.False(Shown("Reference number"));
-			Type("Name", "Ga");
+			Phone.Type("Name", "Ga");
 			Phone.Tap("Search");
 			Assert.Equal("alert: Warning: The name must contain 3 characters or more", Phone.Log[^1]);
 
-			Type("Name", "garcia");
+			Phone.Type("Name", "garcia");
 			Phone.Tap("Search");
 			Assert.Equal(new[] { "MC10102" }, Refs());
 		}

@@ -59,11 +59,11 @@ namespace GarveVo.Tests
 			Assert.False(Shown("Search"));
 
 			Phone.Tap("iconSearch.png");
-			Type("Search", "HUG");
+			Phone.Type("Search", "HUG");
 			Assert.True(Shown("Hughes"));
 			Assert.False(Shown("Porter"));
 
-			Type("Search", "");
+			Phone.Type("Search", "");
 			Assert.True(Shown("Porter"));
 		}
 
