@@ -1,5 +1,6 @@
 // Starts GarveVo as the phone does: the launcher activity is created with a null Bundle, then started.
 // Then a person uses the app by typing one line an action (see README.md); the phone prints what it shows.
+// At the end of the input the person leaves the app: the activity is stopped, as the phone does.
 using System;
 using System.Globalization;
 using Android.App;
@@ -13,7 +14,7 @@ instrumentation.CallActivityOnStart(activity);
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-	var words = line.Trim().Split(' ', 2);
+	var words = line.Trim().Replace("\\n", "\n").Split(' ', 2);
 	var text = words.Length > 1 ? words[1] : null;
 	try
 	{
@@ -21,8 +22,8 @@ while ((line = Console.ReadLine()) != null)
 		{
 			case "tap": Phone.Tap(text); break;
 			case "type":
-				var field = text.Split(" = ", 2);
-				Phone.Type(field[0], field[1]);
+				var field = text.Split('=', 2);
+				Phone.Type(field[0].Trim(), field[1].Trim());
 				break;
 			case "toggle":
 				var toggle = Phone.Find<BindableObject>(text);
@@ -58,3 +59,4 @@ while ((line = Console.ReadLine()) != null)
 		Console.WriteLine(e.Message);
 	}
 }
+instrumentation.CallActivityOnStop(activity);

@@ -1,5 +1,6 @@
 // Stand-in for the Android host (Mono.Android and Xamarin.Forms.Platform.Android are not on these machines):
-// the lifecycle that the phone runs on the launcher activity, Forms.Init, LoadApplication and the phone's clipboard.
+// the lifecycle that the phone runs on the launcher activity (create, start, stop), Forms.Init, LoadApplication
+// and the phone's clipboard.
 using System;
 using Android.Content;
 using Android.Content.PM;
@@ -49,8 +50,10 @@ namespace Android.App
 	{
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
+		protected virtual void OnStop() { }
 		internal void PerformCreate(Bundle bundle) => OnCreate(bundle);
 		internal void PerformStart() => OnStart();
+		internal void PerformStop() => OnStop();
 	}
 
 	public class Application : Context
@@ -63,6 +66,7 @@ namespace Android.App
 	{
 		public void CallActivityOnCreate(Activity activity, Bundle icicle) => Phone.Do(() => activity.PerformCreate(icicle));
 		public void CallActivityOnStart(Activity activity) => Phone.Do(activity.PerformStart);
+		public void CallActivityOnStop(Activity activity) => Phone.Do(activity.PerformStop);
 	}
 }
 
@@ -78,6 +82,12 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			base.OnStart();
 			application.SendStart();
+		}
+
+		protected override void OnStop()
+		{
+			base.OnStop();
+			application.SendSleep();
 		}
 	}
 }

@@ -88,6 +88,13 @@ namespace Xamarin.Forms
 		protected virtual void OnSleep() { }
 		protected virtual void OnResume() { }
 		internal void SendStart() => OnStart();
+
+		// Leaving the app: it goes to sleep and its Properties are saved.
+		internal async void SendSleep()
+		{
+			OnSleep();
+			await SavePropertiesAsync();
+		}
 	}
 
 	public interface INavigation

@@ -49,8 +49,11 @@ namespace Xamarin.Forms
 
 		// The first element of that kind on the screen that shows the text (any, without one).
 		public static T Find<T>(string text = null) where T : BindableObject =>
-			Visible(Screen).Select(path => path.Last()).OfType<T>().FirstOrDefault(element => text == null || element.Texts().Contains(text))
+			Visible(Screen).Select(path => path.Last()).OfType<T>().FirstOrDefault(element => text == null || Shows(element, text))
 			?? throw new InvalidOperationException("Not on the screen: " + typeof(T).Name + " " + text);
+
+		// A typed text matches a shown one without their leading and trailing spaces.
+		static bool Shows(BindableObject element, string text) => element.Texts().Any(shown => shown?.Trim() == text.Trim());
 
 		public static void Tap(BindableObject element) => Do(() =>
 		{
@@ -88,7 +91,7 @@ namespace Xamarin.Forms
 		// Types into the first entry, entry cell or search bar on the screen that shows the field's text or placeholder.
 		public static void Type(string field, string text) => Do(() =>
 		{
-			switch (Visible(Screen).Select(path => path.Last()).FirstOrDefault(e => e is Entry or EntryCell or SearchBar && e.Texts().Contains(field)))
+			switch (Visible(Screen).Select(path => path.Last()).FirstOrDefault(e => e is Entry or EntryCell or SearchBar && Shows(e, field)))
 			{
 				case Entry entry: entry.Text = text; break;
 				case EntryCell cell: cell.Text = text; break;

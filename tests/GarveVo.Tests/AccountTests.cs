@@ -66,6 +66,9 @@ namespace GarveVo.Tests
 
 			Phone.Tap("Sign-out");
 			Assert.Equal("screen: Metro Cabs: My Trip | Contacts | Partner", LastScreen);
+			Leave();
+			Start();
+			Assert.True(Shown("Partner"));
 		}
 
 		[Fact]

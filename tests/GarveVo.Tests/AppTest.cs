@@ -20,6 +20,7 @@ namespace GarveVo.Tests
 		protected static readonly DateTime Day2 = new DateTime(2026, 3, 15);
 		protected readonly Store Store;
 		readonly WebApplication service;
+		static GarveVo.Droid.MainActivity activity;
 
 		protected AppTest()
 		{
@@ -35,11 +36,14 @@ namespace GarveVo.Tests
 		// What the phone does when the app's icon is touched.
 		protected static void Start()
 		{
-			var activity = new GarveVo.Droid.MainActivity();
+			activity = new GarveVo.Droid.MainActivity();
 			var phone = new Instrumentation();
 			phone.CallActivityOnCreate(activity, null);
 			phone.CallActivityOnStart(activity);
 		}
+
+		// What the phone does when the app is left.
+		protected static void Leave() => new Instrumentation().CallActivityOnStop(activity);
 
 		protected static void LogIn(string email, string code)
 		{
