@@ -37,7 +37,15 @@ namespace GarveVo
             {
                 Text = "Sign-out",
                 Order = ToolbarItemOrder.Secondary,
-                Command = new Command(() => this.Navigation.PushAsync(new LoginPage()))
+                Command = new Command(() =>
+                {
+                    Application.Current.Properties["accountType"] = "Guest";
+                    Application.Current.Properties["user"] = "";
+                    Application.Current.Properties["pass"] = "";
+                    var navPage = new NavigationPage(new MainPage("null", "null", "Guest")) { BarBackgroundColor = Color.FromHex("#0080cc"), BarTextColor = Color.White };
+                    Application.Current.MainPage = navPage;
+                    navPage.PushAsync(new LoginPage());
+                })
             };
             ToolbarItems.Add(logoutBtn);
 
@@ -234,7 +242,7 @@ namespace GarveVo
                 IsCancellable = true
             });
 
-            newText = results.Text;
+            newText = results.Ok ? results.Text : detail;
             return newText;
         }
 
@@ -249,18 +257,35 @@ namespace GarveVo
 
             var email = Application.Current.Properties["user"];
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
             var path = "Json/driverDetailsUser?action=get&email=" + System.Net.WebUtility.UrlEncode(Convert.ToString(email));
 
             httpClient.BaseAddress = new Uri("http://book.company.example/");
 
-            HttpResponseMessage response = await httpClient.GetAsync(path);
-            var content = response.Content.ReadAsStringAsync().Result;
+            HttpResponseMessage response = null;
+            try
+            {
+                response = await httpClient.GetAsync(path);
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.Alert(ex.ToString());
+            }
+            var content = "";
+            if (response != null && response.IsSuccessStatusCode)
+            {
+                content = response.Content.ReadAsStringAsync().Result;
+            }
 
             UserDialogs.Instance.HideLoading();
 
-            if (content.Contains("null"))
+            if (content == "")
+            {
+                UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
+                return;
+            }
+            else if (content == "null")
             {
                 UserDialogs.Instance.Alert("Sorry, your account might has been suspended");
                 var navPage = new NavigationPage(new LoginPage());
@@ -272,22 +297,23 @@ namespace GarveVo
             else
             {
                 JObject o = JObject.Parse(content);
+                Func<JToken, DateTime?> date = v => v.ToString() == "" ? (DateTime?)null : Convert.ToDateTime(v.ToString());
 
                 cellNickname.Detail = o["NICKNAME"].ToString();
                 cellPhone.Detail = o["PHONE"].ToString();
                 cellAddress.Detail = o["ADDRESS"].ToString();
                 cellNin.Detail = o["NIN"].ToString();
-                cellDob.Detail = Convert.ToDateTime(o["DOB"].ToString()).ToString("dd-MMMM-yyyy");
+                cellDob.Detail = date(o["DOB"])?.ToString("dd-MMMM-yyyy");
                 cellLicense.Detail = o["LICNO"].ToString();
-                cellLicExp.Detail = Convert.ToDateTime(o["LICEXP"].ToString()).ToString("dd-MMMM-yyyy");
+                cellLicExp.Detail = date(o["LICEXP"])?.ToString("dd-MMMM-yyyy");
                 cellPco.Detail = o["DRIVERPCO"].ToString();
-                cellPcoExp.Detail = Convert.ToDateTime(o["DRIVERPCOEXP"].ToString()).ToString("dd-MMMM-yyyy");
+                cellPcoExp.Detail = date(o["DRIVERPCOEXP"])?.ToString("dd-MMMM-yyyy");
                 cellVehicle.Detail = o["VEHICLE"].ToString();
                 cellVehicleReg.Detail = o["VEHICLEREG"].ToString();
 
-                datepickerDob.Date = Convert.ToDateTime(o["DOB"].ToString());
-                datepickerLicExp.Date = Convert.ToDateTime(o["LICEXP"].ToString());
-                datepickerPcoExp.Date = Convert.ToDateTime(o["DRIVERPCOEXP"].ToString());
+                datepickerDob.Date = date(o["DOB"]) ?? datepickerDob.Date;
+                datepickerLicExp.Date = date(o["LICEXP"]) ?? datepickerLicExp.Date;
+                datepickerPcoExp.Date = date(o["DRIVERPCOEXP"]) ?? datepickerPcoExp.Date;
             }
         }
 
@@ -308,7 +334,7 @@ namespace GarveVo
 
             UserDialogs.Instance.ShowLoading("Updating");
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
             Func<object, string> enc = v => System.Net.WebUtility.UrlEncode(Convert.ToString(v));
 

@@ -182,17 +182,24 @@ namespace GarveVo
 			var useremail = Application.Current.Properties["user"];
 			var userpass = Application.Current.Properties["pass"];
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 
-			string s = "Json/agentDetails?agentname=" + idSurname;
+			string s = "Json/agentDetails?agentname=" + Uri.EscapeDataString(idSurname);
 			client.BaseAddress = new Uri("http://booking.tours.example/");
-			HttpResponseMessage response = await client.GetAsync(s);
+			HttpResponseMessage response = null;
+			try
+			{
+				response = await client.GetAsync(s);
+			}
+			catch (Exception)
+			{
+			}
 
-			string dats = response.Content.ReadAsStringAsync().Result;
+			string dats = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
 
 			UserDialogs.Instance.HideLoading();
 
-			if (dats.Contains("null"))
+			if (dats == null || dats == "null")
 			{
 				UserDialogs.Instance.Alert("Server communication error");
 			}

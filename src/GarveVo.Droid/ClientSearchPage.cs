@@ -236,7 +236,7 @@ namespace GarveVo
 
 		public void doSearch (string mode, string srchVal, DateTime theDate)
 		{
-			string srchURL = "Json/searchGuest?mode=" + mode + "&srchVal=" + srchVal + "&date=" + theDate.ToString("dd-MMMM-yyyy");
+			string srchURL = "Json/searchGuest?mode=" + mode + "&srchVal=" + Uri.EscapeDataString(srchVal) + "&date=" + theDate.ToString("dd-MMMM-yyyy");
 			Navigation.PushAsync(new BookingListPage("SearchMode", srchURL));
 		}
 	}

@@ -52,7 +52,7 @@ namespace GarveVo
 
 		public string getNumber()
 		{
-			DateTime myDateTime = DateTime.UtcNow;
+			DateTime myDateTime = DateTime.Now;
 			string afterHoursNumber = "+44 7700900123";
 			string duringHoursNumber = "+44 2079460123";
 			string chosenNumber = afterHoursNumber;

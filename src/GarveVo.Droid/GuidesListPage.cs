@@ -67,7 +67,7 @@ namespace GarveVo
             {
                 UserDialogs.Instance.ShowLoading("Loading");
 
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
                 var path = "Json/guides";
 
@@ -87,7 +87,7 @@ namespace GarveVo
                 string content = "";
 
                 // Convert HttpContent to a string.
-                if (response != null)
+                if (response != null && response.IsSuccessStatusCode)
                 {
                     content = response.Content.ReadAsStringAsync().Result;
                 }
@@ -98,7 +98,7 @@ namespace GarveVo
                 {
                     UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
                 }
-                else if (content.Contains("null"))
+                else if (content == "null")
                 {
                     UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact A&T Travel.");
                     var navPage = new NavigationPage(new LoginPage());
@@ -116,9 +116,9 @@ namespace GarveVo
 
                         guideList.Add(new Guide { SURNAME = o["SURNAME"].ToString() });
                     }
-                }
 
-                listview.ItemsSource = guideList;
+                    listview.ItemsSource = guideList;
+                }
             }
         }
 

@@ -769,10 +769,23 @@ namespace Xamarin.Forms
 		public object Item { get; }
 	}
 
+	public enum GestureStatus
+	{
+		Started,
+		Running,
+		Completed
+	}
+
+	// TotalY is the distance from where the pan started; a pan ends with Completed at 0, as on Android.
 	public class PanUpdatedEventArgs : EventArgs
 	{
-		public PanUpdatedEventArgs(double totalY) => TotalY = totalY;
+		public PanUpdatedEventArgs(GestureStatus type, double totalY)
+		{
+			StatusType = type;
+			TotalY = totalY;
+		}
 
+		public GestureStatus StatusType { get; }
 		public double TotalY { get; }
 	}
 }

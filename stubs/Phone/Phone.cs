@@ -116,8 +116,15 @@ namespace Xamarin.Forms
 			open.SetResult(answer);
 		});
 
-		public static void Drag(View view, double totalY) =>
-			Do(() => view.GestureRecognizers.OfType<PanGestureRecognizer>().First().Send(new PanUpdatedEventArgs(totalY)));
+		// A finger moves on the view by totalY, reported on the way as a phone does: started, halfway, there, lifted.
+		public static void Drag(View view, double totalY) => Do(() =>
+		{
+			var pan = view.GestureRecognizers.OfType<PanGestureRecognizer>().First();
+			pan.Send(new PanUpdatedEventArgs(GestureStatus.Started, 0));
+			pan.Send(new PanUpdatedEventArgs(GestureStatus.Running, totalY / 2));
+			pan.Send(new PanUpdatedEventArgs(GestureStatus.Running, totalY));
+			pan.Send(new PanUpdatedEventArgs(GestureStatus.Completed, 0));
+		});
 
 		public static void PullToRefresh(ListView list) => Do(() =>
 		{

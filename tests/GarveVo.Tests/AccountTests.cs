@@ -19,10 +19,14 @@ namespace GarveVo.Tests
 			Assert.True(Shown("Jobs"));
 		}
 
-		[Fact]
-		public void WrongAccessCodeShowsAProblemAndStaysOnLogin()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void WrongAccessCodeOrAFailingServiceShowsAProblemAndStaysOnLogin(bool serviceFails)
 		{
-			LogIn("dave@contoso.example", "9999");
+			if (serviceFails)
+				ServerFails();
+			LogIn("dave@contoso.example", serviceFails ? "2222" : "9999");
 
 			Assert.Contains("alert: There was a problem communicating with the server. Please try again later.", Phone.Log);
 			Assert.Equal("Login", Title);
@@ -92,6 +96,49 @@ namespace GarveVo.Tests
 			Assert.True(Shown("Davey"));
 			Assert.True(Shown("08-July-1986"));
 			Assert.True(Shown("30-September-2027"));
+		}
+
+		[Fact]
+		public void DriverAccountSignOutLastsToTheNextStart()
+		{
+			LogIn("dave@contoso.example", "2222");
+			Phone.Tap("Account");
+			Phone.Tap("Driver account");
+
+			Phone.Tap("Sign-out");
+			Assert.Equal("Login", Title);
+			Leave();
+			Start();
+
+			Assert.True(Shown("Partner"));
+		}
+
+		[Fact]
+		public void AccountsWithAnEmptyFieldStillLoad()
+		{
+			lock (Store.Lock)
+				Store.Users[1]["COMPANY"] = Store.Drivers[0]["DOB"] = null;
+			LogIn("dave@contoso.example", "2222");
+
+			Phone.Tap("Account");
+			Assert.True(Shown("Porter"));
+			Phone.Tap("Driver account");
+			Assert.True(Shown("Dave P"));
+			Assert.DoesNotContain(Phone.Log, line => line.Contains("suspended"));
+		}
+
+		[Fact]
+		public void DriverAccountWithoutNetworkShowsAProblem()
+		{
+			LogIn("dave@contoso.example", "2222");
+			Phone.Tap("Account");
+			Offline();
+
+			Phone.Tap("Driver account");
+
+			Assert.Contains("alert: There was a problem communicating with the server. Please try again later.", Phone.Log);
+			Assert.Equal("Driver Account", Title);
+			Assert.DoesNotContain("(Please wait...)", LastScreen);
 		}
 	}
 }

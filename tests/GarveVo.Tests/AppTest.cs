@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using Android.App;
 using BookingServer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;
 using Xunit;
@@ -20,6 +22,7 @@ namespace GarveVo.Tests
 		protected static readonly DateTime Day2 = new DateTime(2026, 3, 15);
 		protected readonly Store Store;
 		readonly WebApplication service;
+		WebApplication failing;
 		static GarveVo.Droid.MainActivity activity;
 
 		protected AppTest()
@@ -31,7 +34,31 @@ namespace GarveVo.Tests
 			Store = service.Services.GetRequiredService<Store>();
 		}
 
-		public void Dispose() => service.DisposeAsync().AsTask().GetAwaiter().GetResult();
+		public void Dispose()
+		{
+			service.DisposeAsync().AsTask().GetAwaiter().GetResult();
+			failing?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+		}
+
+		// The network goes down: nothing answers at the proxy's address. Online() brings the service back.
+		protected static void Offline()
+		{
+			var closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+			closed.Stop();
+		}
+
+		protected void Online() => HttpClient.DefaultProxy = new WebProxy(service.Urls.First());
+
+		// The service fails: every request gets an error status and an HTML page.
+		protected void ServerFails()
+		{
+			failing = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
+			failing.MapFallback(() => Results.Content("<html><body>503 Service Unavailable</body></html>", "text/html", null, 503));
+			failing.StartAsync().GetAwaiter().GetResult();
+			HttpClient.DefaultProxy = new WebProxy(failing.Urls.First());
+		}
 
 		// What the phone does when the app's icon is touched.
 		protected static void Start()

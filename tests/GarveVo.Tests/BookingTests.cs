@@ -82,6 +82,18 @@ namespace GarveVo.Tests
 		}
 
 		[Fact]
+		public void AFailingServiceShowsAProblemInPlaceOfTheList()
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			ServerFails();
+
+			Phone.Tap("Bookings");
+
+			Assert.Contains("alert: There was a problem communicating with the server. Please try again later.", Phone.Log);
+			Assert.Equal("Bookings", Title);
+		}
+
+		[Fact]
 		public void AdminSearchesByNameAndByBothRefs()
 		{
 			LogIn("alice@metrocabs.example", "1111");
@@ -195,18 +207,35 @@ namespace GarveVo.Tests
 			Assert.Equal("COMPLETED", Phone.Find<ListView>().ItemsSource.Cast<Booking>().Single(b => b.REF == "MC10102").STATUS);
 		}
 
-		[Fact]
-		public void StatusTheServiceRefusesShowsAProblem()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void StatusTheServiceRefusesOrNeverGetsShowsAProblem(bool offline)
 		{
 			LogIn("dave@contoso.example", "2222");
 			OpenDay("Jobs", Day1, "MC10101");
 			lock (Store.Lock)
 				Store.Bookings.RemoveAll(b => b["REF"] == "MC10101");
+			if (offline)
+				Offline();
 
 			Phone.Tap("ACCEPT");
 
 			Assert.Equal("alert: There was a problem communicating with the server. Please try again later.", Phone.Log[^1]);
 			Assert.True(Shown("ACCEPT"));
+		}
+
+		[Fact]
+		public void DriverWhoseEmailHasAPlusSeesAndTakesJobs()
+		{
+			lock (Store.Lock)
+				Store.Users[1]["EMAIL"] = Store.Drivers[0]["EMAIL"] = "dave+jobs@contoso.example";
+			LogIn("dave+jobs@contoso.example", "2222");
+			OpenDay("Jobs", Day1, "MC10102");
+
+			Phone.Tap("ACCEPT");
+
+			Assert.True(Shown("REPORT READY"));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xunit;
 
@@ -35,6 +36,62 @@ namespace GarveVo.Tests
 			Assert.True(Shown("Bennett"));
 			Phone.ShowTab("Users");
 			Assert.True(Shown("Alice Morgan"));
+		}
+
+		[Fact]
+		public void ListsThatFailToLoadShowAProblemAndLoadWhenShownAgain()
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			ServerFails();
+			Phone.Tap("Contacts");
+			Phone.ShowTab("Users");
+			Assert.Equal(2, Phone.Log.Count(line => line == "alert: There was a problem communicating with the server. Please try again later."));
+
+			Online();
+			Phone.ShowTab("Drivers");
+			Assert.True(Shown("Porter"));
+			Phone.ShowTab("Users");
+			Assert.True(Shown("Alice Morgan"));
+		}
+
+		[Fact]
+		public void ContactsWithAnEmptyFieldStillShow()
+		{
+			lock (Store.Lock)
+				Store.Drivers[0]["ADDRESS"] = Store.Agents[0]["FAX"] = Store.Guides[0]["ADDRESS"] = Store.Users[2]["PHONE"] = null;
+			LogIn("alice@metrocabs.example", "1111");
+			Phone.Tap("Contacts");
+
+			foreach (var (tab, name, detail) in new[] { ("Drivers", "Porter", "Dave P Porter"), ("Agents", "Fabrikam Tours", "Fabrikam Tours Ltd"), ("Guides", "Rossi", "Marco Rossi") })
+			{
+				Phone.ShowTab(tab);
+				Phone.Tap(name);
+				Assert.True(Shown(detail), detail);
+				Phone.Back();
+			}
+			Phone.ShowTab("Users");
+			Assert.True(Shown("Olivia Grant"));
+		}
+
+		[Theory]
+		[InlineData("Drivers", "Porter")]
+		[InlineData("Agents", "Fabrikam Tours")]
+		[InlineData("Guides", "Rossi")]
+		[InlineData("Users", "Olivia Grant")]
+		public void ContactDetailsWithoutNetworkOrWithAFailingServiceShowAnError(string tab, string name)
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			Phone.Tap("Contacts");
+			Phone.ShowTab(tab);
+
+			Offline();
+			Phone.Tap(name);
+			Phone.Back();
+			ServerFails();
+			Phone.Tap(name);
+
+			Assert.Equal(2, Phone.Log.Count(line => line == "alert: Server communication error"));
+			Assert.DoesNotContain("(Please wait...)", LastScreen);
 		}
 
 		[Fact]
@@ -159,14 +216,28 @@ namespace GarveVo.Tests
 		[Fact]
 		public void EmergencyCallRingsTheOfficeInOfficeHoursElseTheMobile()
 		{
-			Start();
-			Phone.Tap("Contacts");
+			static bool office(DateTime t) => t.DayOfWeek != DayOfWeek.Saturday && t.DayOfWeek != DayOfWeek.Sunday && t.TimeOfDay >= new TimeSpan(9, 0, 0) && t.TimeOfDay <= new TimeSpan(17, 30, 0);
+			// The hours are the phone's own: it is in a zone where, on a weekday, they differ from UTC's on the same day.
+			var utc = DateTime.UtcNow;
+			var hours = Enumerable.Range(-12, 27).FirstOrDefault(h => utc.AddHours(h).Date == utc.Date && office(utc.AddHours(h)) != office(utc));
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (hours > 0 ? "-" : "+") + Math.Abs(hours));
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Start();
+				Phone.Tap("Contacts");
 
-			var now = DateTime.UtcNow;
-			Phone.Tap("Emergency call");
+				var now = DateTime.Now;
+				Phone.Tap("Emergency call");
 
-			var office = now.DayOfWeek != DayOfWeek.Saturday && now.DayOfWeek != DayOfWeek.Sunday && now.TimeOfDay >= new TimeSpan(9, 0, 0) && now.TimeOfDay <= new TimeSpan(17, 30, 0);
-			Assert.Equal(office ? "open: tel:+44%202079460123" : "open: tel:+44%207700900123", Phone.Log[^1]);
+				Assert.Equal(office(now) ? "open: tel:+44%202079460123" : "open: tel:+44%207700900123", Phone.Log[^1]);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 		}
 	}
 }

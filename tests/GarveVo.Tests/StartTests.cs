@@ -40,5 +40,18 @@ namespace GarveVo.Tests
 			Assert.Equal("alert: Error: Please fill in all fields", Phone.Log[^1]);
 			Assert.Equal("Sign Up", Title);
 		}
+
+		[Fact]
+		public void SignUpWithoutNetworkSaysItFailedAndStays()
+		{
+			FillSignUp();
+			Phone.Type("Company", "Fabrikam Tours");
+			Offline();
+
+			Phone.Tap("Sign Up");
+
+			Assert.Equal("alert: Error: Your registration has not been successful. Please try again later.", Phone.Log[^1]);
+			Assert.Equal("Sign Up", Title);
+		}
 	}
 }

@@ -99,7 +99,7 @@ namespace GarveVo
 		{
 			UserDialogs.Instance.ShowLoading("Signing In");
 
-			var httpClient = new System.Net.Http.HttpClient();
+			using var httpClient = new System.Net.Http.HttpClient();
             string url = "Json/login?user=" + Uri.EscapeDataString(user ?? "") + "&code=" + Uri.EscapeDataString(pass ?? "");
             httpClient.BaseAddress = new Uri("http://book.metrocabs.example/");
 
@@ -115,7 +115,7 @@ namespace GarveVo
 			}
 
 			var responseText = "";
-			if (response != null)
+			if (response != null && response.IsSuccessStatusCode)
 			{
 				responseText = response.Content.ReadAsStringAsync().Result;
 			}

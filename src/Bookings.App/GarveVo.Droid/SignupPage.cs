@@ -89,12 +89,19 @@ namespace GarveVo
             {
                 type = "Driver";
             }
-            var httpClient = new System.Net.Http.HttpClient();
+            using var httpClient = new System.Net.Http.HttpClient();
             string url = "Json/register?name=" + Uri.EscapeDataString(name ?? "") + "&surname=" + Uri.EscapeDataString(surname ?? "") + "&email=" + Uri.EscapeDataString(email ?? "") + "&company=" + Uri.EscapeDataString(company ?? "") + "&phone=" + Uri.EscapeDataString(phone ?? "") + "&type=" + type;
             httpClient.BaseAddress = new Uri("http://book.metrocabs.example/");
-            var response = await httpClient.GetAsync(url);
+            HttpResponseMessage response = null;
+            try
+            {
+                response = await httpClient.GetAsync(url);
+            }
+            catch (Exception)
+            {
+            }
 
-            var responseText = response.Content.ReadAsStringAsync().Result;
+            var responseText = response == null ? "" : response.Content.ReadAsStringAsync().Result;
 
             UserDialogs.Instance.HideLoading();
 
@@ -103,6 +110,10 @@ namespace GarveVo
                 await DisplayAlert("Success", "Your registration has been succesful. We will e-mail you your access code shortly.", "Ok");
                 await Navigation.PushAsync(new LoginPage());
                 Navigation.RemovePage(this);
+            }
+            else
+            {
+                await DisplayAlert("Error", "Your registration has not been successful. Please try again later.", "Ok");
             }
         }
 

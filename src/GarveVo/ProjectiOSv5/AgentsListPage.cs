@@ -65,8 +65,7 @@ namespace GarveVo
             if (listview.ItemsSource == null)
             {
                 UserDialogs.Instance.ShowLoading("Loading");
-                HttpClient httpClient;
-                httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
                 var url = "Json/agents";
                 httpClient.BaseAddress = new Uri("http://booking.example/");
 
@@ -74,7 +73,7 @@ namespace GarveVo
                 catch (Exception ex) { UserDialogs.Instance.Alert(ex.ToString()); }
 
                 var json = "";
-                if (response != null) { json = response.Content.ReadAsStringAsync().Result; }
+                if (response != null && response.IsSuccessStatusCode) { json = response.Content.ReadAsStringAsync().Result; }
 
                 UserDialogs.Instance.HideLoading();
 
@@ -82,7 +81,7 @@ namespace GarveVo
                 {
                     UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
                 }
-                else if (json.Contains("null"))
+                else if (json == "null")
                 {
                     UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Example Transfers.");
                     NavigationPage page2 = new NavigationPage(new LoginPage());
@@ -99,8 +98,8 @@ namespace GarveVo
                         var o = JObject.Parse(token.ToString());
                         agentList.Add(new Agent { AGENTNAME = o["AGENTNAME"].ToString() });
                     }
+                    listview.ItemsSource = agentList;
                 }
-                listview.ItemsSource = agentList;
             }
         }
 

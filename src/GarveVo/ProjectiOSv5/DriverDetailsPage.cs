@@ -192,16 +192,22 @@ namespace GarveVo
             UserDialogs.Instance.ShowLoading("Please wait");
             var u = Xamarin.Forms.Application.Current.Properties["user"];
             var p = Xamarin.Forms.Application.Current.Properties["pass"];
-            HttpClient httpClient;
-            httpClient = new HttpClient();
-            var url = "Json/driverDetails?surname=" + idSurname;
+            using var httpClient = new HttpClient();
+            var url = "Json/driverDetails?surname=" + Uri.EscapeDataString(idSurname);
             httpClient.BaseAddress = new Uri("http://booking.example/");
-            var response = await httpClient.GetAsync(url);
-            var json = response.Content.ReadAsStringAsync().Result;
+            HttpResponseMessage response = null;
+            try
+            {
+                response = await httpClient.GetAsync(url);
+            }
+            catch (Exception)
+            {
+            }
+            var json = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
 
             UserDialogs.Instance.HideLoading();
 
-            if (json.Contains("null"))
+            if (json == null || json == "null")
             {
                 UserDialogs.Instance.Alert("Server communication error");
                 return;

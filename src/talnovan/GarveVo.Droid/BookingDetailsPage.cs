@@ -205,7 +205,7 @@ namespace GarveVo
             btnOpenAtt.Clicked += async (sender, e) =>
             {
                 string action = await DisplayActionSheet("Please select file:", "Cancel", null, allAttachs.ToArray());
-                if (action != "Cancel"){ Device.OpenUri(new Uri("http://book.example/files/uploads/" + action)); } 
+                if (action != null && action != "Cancel"){ Device.OpenUri(new Uri("http://book.example/files/uploads/" + action)); } 
             };
             Grid grdAttachs = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
@@ -350,7 +350,7 @@ namespace GarveVo
             {
                 if ((accountType == "Admin") || (accountType == "Driver")) { sendData = sendData + "Rem: " + Remarks; }
             }
-            if (sendAction == "E-mail") { Device.OpenUri(new Uri("mailto:?subject=booking details&body=" + sendData)); } 
+            if (sendAction == "E-mail") { Device.OpenUri(new Uri("mailto:?subject=booking details&body=" + Uri.EscapeDataString(sendData))); } 
             else if (sendAction == "Text") 
             {
                 var messenger = CrossMessaging.Current.SmsMessenger;
@@ -361,11 +361,18 @@ namespace GarveVo
         public async void doConfirm(string bookId)
         {
             UserDialogs.Instance.ShowLoading ("Reporting");
-            HttpClient client = new HttpClient();
-            String url = "Json/driverConfirm?bookId=" + bookId + "&status=" + theStatus + "&user=" + user;
+            using HttpClient client = new HttpClient();
+            String url = "Json/driverConfirm?bookId=" + bookId + "&status=" + theStatus + "&user=" + Uri.EscapeDataString(user ?? "");
             client.BaseAddress = new Uri("http://book.example/");
-            HttpResponseMessage response = await client.GetAsync(url);
-            string responseText = response.Content.ReadAsStringAsync().Result;
+            HttpResponseMessage response = null;
+            try
+            {
+                response = await client.GetAsync(url);
+            }
+            catch (Exception)
+            {
+            }
+            string responseText = response == null ? "" : response.Content.ReadAsStringAsync().Result;
             UserDialogs.Instance.HideLoading();
             if (responseText.Contains("Success"))
             {

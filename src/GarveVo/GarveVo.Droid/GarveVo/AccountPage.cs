@@ -36,7 +36,7 @@ namespace GarveVo
                 App.Current.Properties["accountType"] = "Guest";
                 App.Current.Properties["user"] = "";
                 App.Current.Properties["pass"] = "";
-                Navigation.PushAsync(new MainPage("null", "null", "Guest"));
+                App.Current.MainPage = new NavigationPage(new MainPage("null", "null", "Guest")) { BarBackgroundColor = Color.FromHex("#0080cc"), BarTextColor = Color.White };
                 return;
             };
 
@@ -169,7 +169,7 @@ namespace GarveVo
 
 			});
 
-			return newText.Text;
+			return newText.Ok ? newText.Text : detail;
 		}
 
 		protected override void OnAppearing()
@@ -189,7 +189,7 @@ namespace GarveVo
 		{
 			UserDialogs.Instance.ShowLoading("Please wait");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var url = "Json/login?user=" + UrlEncode(user) + "&code=" + UrlEncode(pass) + "";
 
 			client.BaseAddress = new Uri("http://booking.example/");
@@ -207,7 +207,7 @@ namespace GarveVo
 
 			string contents = "";
 
-			if (response != null) {
+			if (response != null && response.IsSuccessStatusCode) {
 				contents = response.Content.ReadAsStringAsync().Result;
 			}
 
@@ -218,7 +218,7 @@ namespace GarveVo
 			{
 				UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
 				return;
-			} else if (contents.Contains("null")) {
+			} else if (contents == "null") {
 				UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Northwind Coaches.");
 			
 
@@ -253,7 +253,7 @@ namespace GarveVo
 		{
 			UserDialogs.Instance.ShowLoading("Updating");
 
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			var url = "Json/updateUser?id=" + UrlEncode(id) + "&name=" + UrlEncode(name) + "&surname=" + UrlEncode(surname) + "&email=" + UrlEncode(email) + "&phone=" + UrlEncode(phone) + "&company=" + UrlEncode(company) + "";
 
 			client.BaseAddress = new Uri("http://booking.example/");

@@ -90,7 +90,7 @@ namespace GarveVo
             {
                 UserDialogs.Instance.ShowLoading("Loading");
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var url = "Json/drivers";
 
                 client.BaseAddress = new Uri("http://booking.example/");
@@ -108,7 +108,7 @@ namespace GarveVo
 
                 string contents = "";
 
-                if (response != null) {
+                if (response != null && response.IsSuccessStatusCode) {
                     contents = response.Content.ReadAsStringAsync().Result;
                 }
 
@@ -119,7 +119,7 @@ namespace GarveVo
                 {
                     UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
                 }
-                else if (contents.Contains("null"))
+                else if (contents == "null")
                 {
                     UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Northwind Coaches.");
 
@@ -179,9 +179,8 @@ namespace GarveVo
 
                     }
 
+                    listview.ItemsSource = driverList;
                 }
-
-                listview.ItemsSource = driverList;
             }
 
         }

@@ -188,16 +188,16 @@ namespace GarveVo
 			}else{
 				UserDialogs.Instance.ShowLoading("Loading");
 			}
-			var client = new HttpClient();
-			string theurl = "Json/schedule?user=" + user + "&pass=" + pass + "&date=" + thisDate;
+			using var client = new HttpClient();
+			string theurl = "Json/schedule?user=" + Uri.EscapeDataString(user ?? "") + "&pass=" + Uri.EscapeDataString(pass ?? "") + "&date=" + thisDate;
 			if(Mode=="SearchMode"){
 				theurl = SearchString;
 			}else if (Mode=="DateMode" && accountType == "Driver") {
 				var thisuser = Xamarin.Forms.Application.Current.Properties ["user"];
-				theurl = "Json/jobs?user=" + thisuser + "&pass=" + pass + "&date=" + thisDate;
+				theurl = "Json/jobs?user=" + Uri.EscapeDataString(Convert.ToString(thisuser)) + "&pass=" + Uri.EscapeDataString(pass ?? "") + "&date=" + thisDate;
 			}else if (Mode=="DateMode" && accountType == "Operator") {
 				var thisuser = Xamarin.Forms.Application.Current.Properties ["user"];
-				theurl = "Json/scheduleAgent?user=" + thisuser + "&pass=" + pass + "&date=" + thisDate;
+				theurl = "Json/scheduleAgent?user=" + Uri.EscapeDataString(Convert.ToString(thisuser)) + "&pass=" + Uri.EscapeDataString(pass ?? "") + "&date=" + thisDate;
 			}
 			client.BaseAddress = new Uri ("http://booking.example/");
 			HttpResponseMessage response = null;
@@ -210,7 +210,7 @@ namespace GarveVo
                 UserDialogs.Instance.Alert(e.ToString());
 			}
 			string thedata = "";
-			if (response != null)
+			if (response != null && response.IsSuccessStatusCode)
 			{
 				thedata = response.Content.ReadAsStringAsync().Result;
 			}
@@ -218,7 +218,7 @@ namespace GarveVo
             listView.IsRefreshing = false;
 			if (thedata == ""){
 				UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
-			}else if (thedata.Contains("Error")){
+			}else if (thedata == "Error"){
 				UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Example Transfers.");				
 			}else{
 				JArray array = JArray.Parse(thedata);

@@ -153,7 +153,7 @@ namespace GarveVo {
             string dt2 = convertDate(theDate);
             string url = "";
             string searchBy = srchByPicker.Items[srchByPicker.SelectedIndex];
-            string srchByF = srchByField.Text;
+            string srchByF = Uri.EscapeDataString(srchByField.Text ?? "");
             if (days < 0) {
                 dt1 = convertDate(theDate.AddDays(days));
             } else {
@@ -163,7 +163,7 @@ namespace GarveVo {
             string accountType = Application.Current.Properties["accountType"] as string;
             string user = Application.Current.Properties["user"] as string;
             if (accountType == "Operator") {
-                url = "Json/searchAgent?datepickerSrch1=" + dt1 + "&datepickerSrch2=" + dt2 + "&user=" + user;
+                url = "Json/searchAgent?datepickerSrch1=" + dt1 + "&datepickerSrch2=" + dt2 + "&user=" + Uri.EscapeDataString(user ?? "");
             }
 
             if (searchBy == "Name") {

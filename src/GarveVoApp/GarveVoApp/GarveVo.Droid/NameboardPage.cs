@@ -26,9 +26,13 @@ namespace GarveVo
 
 			};
 			PanGestureRecognizer resizer = new PanGestureRecognizer();
+			double startSize = nameLbl.FontSize;
 			resizer.PanUpdated += (s, e) =>
 			{
-				nameLbl.FontSize -= e.TotalY / 20;
+				if (e.StatusType == GestureStatus.Started)
+					startSize = nameLbl.FontSize;
+				else if (e.StatusType == GestureStatus.Running)
+					nameLbl.FontSize = startSize - e.TotalY / 20;
 			};
 			nameLbl.GestureRecognizers.Add(resizer);
 			TapGestureRecognizer close = new TapGestureRecognizer

@@ -238,7 +238,7 @@ namespace GarveVo
             String user = Application.Current.Properties["user"] as string;
             String pass = Application.Current.Properties["pass"] as string;
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             var uri = "Json/userDetails?user="+ theId;
             client.BaseAddress = new Uri("http://booking.example/");
 
@@ -250,7 +250,7 @@ namespace GarveVo
             catch (Exception)
             {
             }
-            String info = response == null ? null : response.Content.ReadAsStringAsync().Result;
+            String info = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
 
 
             UserDialogs.Instance.HideLoading();

@@ -83,7 +83,7 @@ namespace GarveVo
             {
                 UserDialogs.Instance.ShowLoading("Loading");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var uri = "Json/users";
                 client.BaseAddress = new Uri("http://booking.example/");
 
@@ -99,7 +99,7 @@ namespace GarveVo
                 }
 
                 string info = "";
-                if (response != null)
+                if (response != null && response.IsSuccessStatusCode)
                 {
                     info = response.Content.ReadAsStringAsync().Result;
                 }
@@ -111,7 +111,7 @@ namespace GarveVo
                     UserDialogs.Instance.Alert("There was a problem communicating with the server. Please try again later.");
 
                 }
-                else if (info.Contains("null"))
+                else if (info == "null")
                 {
                     UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Contoso Coaches.");
                     NavigationPage loginPage = new NavigationPage(new LoginPage());
@@ -161,10 +161,8 @@ namespace GarveVo
                         }
                     }
 
-
+                    listview.ItemsSource = driverList;
                 }
-
-                listview.ItemsSource = driverList;
             }
         }
 
