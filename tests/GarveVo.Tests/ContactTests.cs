@@ -95,6 +95,20 @@ namespace GarveVo.Tests
 		}
 
 		[Fact]
+		public void UserNoLongerThereShowsAnError()
+		{
+			LogIn("alice@metrocabs.example", "1111");
+			Phone.Tap("Contacts");
+			Phone.ShowTab("Users");
+			lock (Store.Lock)
+				Store.Users.RemoveAll(u => u["ID"] == "3");
+
+			Phone.Tap("Olivia Grant");
+
+			Assert.Contains("alert: Server communication error", Phone.Log);
+		}
+
+		[Fact]
 		public void DriverSeesOnlyTheirCompanysDriversAndUsers()
 		{
 			LogIn("dave@contoso.example", "2222");

@@ -255,7 +255,7 @@ namespace GarveVo
 
             UserDialogs.Instance.HideLoading();
 
-            if (info == null)
+            if (info == null || info == "null")
             {
                 UserDialogs.Instance.Alert("Server communication error");
                 return;
