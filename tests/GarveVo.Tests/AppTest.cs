@@ -30,7 +30,7 @@ namespace GarveVo.Tests
 			Phone.Reset();
 			service = BookingService.Build(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
 			service.StartAsync().GetAwaiter().GetResult();
-			HttpClient.DefaultProxy = new WebProxy(service.Urls.First());
+			Online();
 			Store = service.Services.GetRequiredService<Store>();
 		}
 
