@@ -29,7 +29,7 @@ namespace GarveVo
 
 			ToolbarItem searchBtn = new ToolbarItem
 			{ 
-				Icon = (FileImageSource)"iconSearch.png",
+				Icon = "iconSearch.png",
 				Order = ToolbarItemOrder.Primary,
 			};
 			searchBtn.Clicked += (sender, e) => {
@@ -54,7 +54,7 @@ namespace GarveVo
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Text = DateTime.Now.ToString("dd-MMMM-yyyy"),
                 CornerRadius = 0,
-                Image = (FileImageSource)"iconCalendar.png",
+                Image = "iconCalendar.png",
 			};
 			btnDate.Clicked += (sender, e) => {
                 datepicker.Unfocus();

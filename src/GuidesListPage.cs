@@ -23,7 +23,7 @@ namespace GarveVo
 
             var searchBtn = new ToolbarItem
             {
-                Icon = (FileImageSource)"iconSearch.png",
+                Icon = "iconSearch.png",
                 Order = ToolbarItemOrder.Secondary
             };
             ToolbarItems.Add(searchBtn);
