@@ -24,28 +24,28 @@ namespace GarveVo
 				Opacity = 0.85
 			};
 
-			var forthButton = "My Trip";
-			var thirdButton = "Contacts";
-			var secondButton = "Partner";
+			var bookText = "My Trip";
+			var contactsText = "Contacts";
+			var partnerText = "Partner";
 
 			if (accountType == "Admin")	
 			{
-				forthButton = "Bookings";
-				secondButton = "Account";
+				bookText = "Bookings";
+				partnerText = "Account";
 			}else if (accountType == "Driver")
 			{
-				forthButton = "Jobs";
-				secondButton = "Account";
+				bookText = "Jobs";
+				partnerText = "Account";
 			}
 			else if (accountType == "Operator")
 			{
-				forthButton = "Bookings";
-				secondButton = "Account";
+				bookText = "Bookings";
+				partnerText = "Account";
 			}
 
 			var book = new Button
 			{
-				Text = forthButton,
+				Text = bookText,
 				BackgroundColor = Color.FromHex("#0080cc"),
 				TextColor = Color.White,
                 Opacity = 0.7
@@ -54,7 +54,7 @@ namespace GarveVo
 
             var contacts = new Button
             {
-                Text = thirdButton,
+                Text = contactsText,
                 BackgroundColor = Color.FromHex("#cc0080"),
                 TextColor = Color.White,
                 Opacity = 0.7
@@ -62,7 +62,7 @@ namespace GarveVo
 			contacts.CornerRadius = 0;
             var partner = new Button
             {
-				Text = secondButton,
+				Text = partnerText,
 				BackgroundColor = Color.FromHex("#cc8c00"),
 				TextColor = Color.White,
 				Opacity = 0.7

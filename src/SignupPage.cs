@@ -58,7 +58,7 @@ namespace GarveVo
             {
                 if (cellName.Text == null || cellSurname.Text == null || cellEmail.Text == null || cellPhone.Text == null || cellCompany.Text == null)
                 {
-                    throwError();
+                    showFieldsError();
                 }else{
                     doSignUp(cellName.Text, cellSurname.Text, cellEmail.Text, cellPhone.Text, cellCompany.Text, cellIsDriver.On);
                 }
@@ -117,7 +117,7 @@ namespace GarveVo
             }
         }
 
-        public async void throwError()
+        public async void showFieldsError()
         {
             await DisplayAlert("Error", "Please fill in all fields", "Ok");
         }
