@@ -9,9 +9,6 @@ namespace GarveVo
 	{
 		public LoginPage()
 		{
-			string user = null;
-			string pass = null;
-
 			var stack = new StackLayout
 			{
 				Padding = new Thickness(30, 50),
@@ -84,9 +81,7 @@ namespace GarveVo
 
 			loginButton.Clicked += (s, e) =>
 			{
-				user = usernameEntry.Text;
-				pass = passwordEntry.Text;
-				doLogin(user, pass);
+				doLogin(usernameEntry.Text, passwordEntry.Text);
 			};
 
                 signUpButton.Clicked += (s, e) =>
