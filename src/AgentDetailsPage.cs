@@ -60,9 +60,7 @@ namespace GarveVo
 
 			btnCall.Clicked += (sender, e) =>
 			{
-				var kk = cellPhone.Detail;
-
-				Device.OpenUri(new Uri("tel:" + kk));
+				Device.OpenUri(new Uri("tel:" + cellPhone.Detail));
 			};
 
 			Button btnEmail = new Button
@@ -78,9 +76,7 @@ namespace GarveVo
 
 			btnEmail.Clicked += (sender, e) =>
 			{
-				var kk = cellEmail.Detail;
-
-				Device.OpenUri(new Uri("mailto:" + kk));
+				Device.OpenUri(new Uri("mailto:" + cellEmail.Detail));
 			};
 
 			StackLayout btnLayout = new StackLayout
@@ -179,41 +175,38 @@ namespace GarveVo
 			UserDialogs.Instance.ShowLoading("Please wait");
 
 			//server
-			var useremail = Application.Current.Properties["user"];
-			var userpass = Application.Current.Properties["pass"];
-
 			using var client = new HttpClient();
 
-			string s = "Json/agentDetails?agentname=" + Uri.EscapeDataString(idSurname);
+			string url = "Json/agentDetails?agentname=" + Uri.EscapeDataString(idSurname);
 			client.BaseAddress = new Uri("http://booking.tours.example/");
 			HttpResponseMessage response = null;
 			try
 			{
-				response = await client.GetAsync(s);
+				response = await client.GetAsync(url);
 			}
 			catch (Exception)
 			{
 			}
 
-			string dats = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
+			string json = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
 
 			UserDialogs.Instance.HideLoading();
 
-			if (dats == null || dats == "null")
+			if (json == null || json == "null")
 			{
 				UserDialogs.Instance.Alert("Server communication error");
 			}
 			else
 			{
-				var rawDados = JObject.Parse(dats);
+				var o = JObject.Parse(json);
 
-				cellName.Detail = rawDados["FULLNAME"].ToString();
-				cellEmail.Detail = rawDados["EMAIL"].ToString();
-				cellPhone.Detail = rawDados["PHONE"].ToString();
-				cellFax.Detail = rawDados["FAX"].ToString();
-				cellAddress.Detail = rawDados["ADDRESS"].ToString();
+				cellName.Detail = o["FULLNAME"].ToString();
+				cellEmail.Detail = o["EMAIL"].ToString();
+				cellPhone.Detail = o["PHONE"].ToString();
+				cellFax.Detail = o["FAX"].ToString();
+				cellAddress.Detail = o["ADDRESS"].ToString();
 
-				lblName.Text = rawDados["AGENTNAME"].ToString();
+				lblName.Text = o["AGENTNAME"].ToString();
 
 				tableView.IsVisible = true;
 			}

@@ -64,8 +64,7 @@ namespace GarveVo
 
             btnCall.Clicked += (sender, e) =>
             {
-                string s = cellPhone.Detail;
-                Device.OpenUri(new Uri("tel:" + s));
+                Device.OpenUri(new Uri("tel:" + cellPhone.Detail));
             };
 
             var btnMsg = new Button
@@ -81,8 +80,7 @@ namespace GarveVo
 
             btnMsg.Clicked += (sender, e) =>
             {
-                string s = cellPhone.Detail;
-                Device.OpenUri(new Uri("sms:" + s));
+                Device.OpenUri(new Uri("sms:" + cellPhone.Detail));
             };
 
             var btnEmail = new Button
@@ -98,8 +96,7 @@ namespace GarveVo
 
             btnEmail.Clicked += (sender, e) =>
             {
-                string s = cellEmail.Detail;
-                Device.OpenUri(new Uri("mailto:" + s));
+                Device.OpenUri(new Uri("mailto:" + cellEmail.Detail));
             };
 
             var stackBtns = new StackLayout
@@ -190,8 +187,6 @@ namespace GarveVo
         {
             tableView.IsVisible = false;
             UserDialogs.Instance.ShowLoading("Please wait");
-            var u = Xamarin.Forms.Application.Current.Properties["user"];
-            var p = Xamarin.Forms.Application.Current.Properties["pass"];
             using var httpClient = new HttpClient();
             var url = "Json/driverDetails?surname=" + Uri.EscapeDataString(idSurname);
             httpClient.BaseAddress = new Uri("http://booking.example/");

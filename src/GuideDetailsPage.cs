@@ -12,7 +12,7 @@ namespace GarveVo
 	{
 		Label lblName;
 		TableView tableView;
-		TextCell cellName, cellSurname, cellEmail, cellPhone, cellType, cellAddress;
+		TextCell cellName, cellSurname, cellEmail, cellPhone, cellLicense, cellAddress;
 		String idSurname;
 
 		public GuideDetailsPage(String surname)
@@ -60,9 +60,7 @@ namespace GarveVo
 
 			btnCall.Clicked += (sender, e) =>
 			{
-				var kk = cellPhone.Detail;
-
-				Device.OpenUri(new Uri("tel:" + kk));
+				Device.OpenUri(new Uri("tel:" + cellPhone.Detail));
 			};
 
 			Button btnSms = new Button
@@ -78,9 +76,7 @@ namespace GarveVo
 
 			btnSms.Clicked += (sender, e) =>
 			{
-				var kk = cellPhone.Detail;
-
-				Device.OpenUri(new Uri("sms:" + kk));
+				Device.OpenUri(new Uri("sms:" + cellPhone.Detail));
 			};
 
 			Button btnEmail = new Button
@@ -96,9 +92,7 @@ namespace GarveVo
 
 			btnEmail.Clicked += (sender, e) =>
 			{
-				var kk = cellEmail.Detail;
-
-				Device.OpenUri(new Uri("mailto:" + kk));
+				Device.OpenUri(new Uri("mailto:" + cellEmail.Detail));
 			};
 
 			StackLayout btnLayout = new StackLayout
@@ -131,7 +125,7 @@ namespace GarveVo
 			{
 				Text = "Home address",
 			};
-			cellType = new TextCell
+			cellLicense = new TextCell
 			{
 				Text = "License",
 			};
@@ -148,7 +142,7 @@ namespace GarveVo
 						cellEmail,
 						cellPhone,
 						cellAddress,
-						cellType,
+						cellLicense,
 					}
 				}
 			};
@@ -203,42 +197,39 @@ namespace GarveVo
 			UserDialogs.Instance.ShowLoading("Please wait");
 
 			//server
-			var useremail = Application.Current.Properties["user"];
-			var userpass = Application.Current.Properties["pass"];
-
 			using var client = new HttpClient();
 
-			string s = "Json/guideDetails?surname=" + Uri.EscapeDataString(idSurname);
+			string url = "Json/guideDetails?surname=" + Uri.EscapeDataString(idSurname);
 			client.BaseAddress = new Uri("http://booking.tours.example/");
 			HttpResponseMessage response = null;
 			try
 			{
-				response = await client.GetAsync(s);
+				response = await client.GetAsync(url);
 			}
 			catch (Exception)
 			{
 			}
 
-			string dats = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
+			string json = response == null || !response.IsSuccessStatusCode ? null : response.Content.ReadAsStringAsync().Result;
 
 			UserDialogs.Instance.HideLoading();
 
-			if (dats == null || dats == "null")
+			if (json == null || json == "null")
 			{
 				UserDialogs.Instance.Alert("Server communication error");
 			}
 			else
 			{
-				var rawDados = JObject.Parse(dats);
+				var o = JObject.Parse(json);
 
-				cellName.Detail = rawDados["NAME"].ToString();
-				cellSurname.Detail = rawDados["SURNAME"].ToString();
-				cellEmail.Detail = rawDados["EMAIL"].ToString();
-				cellPhone.Detail = rawDados["PHONE"].ToString();
-				cellAddress.Detail = rawDados["ADDRESS"].ToString();
-				cellType.Detail = rawDados["LIC"].ToString();
+				cellName.Detail = o["NAME"].ToString();
+				cellSurname.Detail = o["SURNAME"].ToString();
+				cellEmail.Detail = o["EMAIL"].ToString();
+				cellPhone.Detail = o["PHONE"].ToString();
+				cellAddress.Detail = o["ADDRESS"].ToString();
+				cellLicense.Detail = o["LIC"].ToString();
 
-				lblName.Text = rawDados["NAME"].ToString() + " " + rawDados["SURNAME"].ToString();
+				lblName.Text = o["NAME"].ToString() + " " + o["SURNAME"].ToString();
 
 				tableView.IsVisible = true;
 			}

@@ -41,7 +41,7 @@ namespace GarveVo
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            StackLayout stack111 = new StackLayout
+            StackLayout headerLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.FromHex("#0090e6"),
@@ -215,7 +215,7 @@ namespace GarveVo
             StackLayout overallStack = new StackLayout
             {
                 Children = {
-                    stack111,
+                    headerLayout,
                     buttons,
                     tableView
                 }
@@ -234,9 +234,6 @@ namespace GarveVo
             tableView.IsVisible = false;
 
             UserDialogs.Instance.ShowLoading("Please wait");
-
-            String user = Application.Current.Properties["user"] as string;
-            String pass = Application.Current.Properties["pass"] as string;
 
             using HttpClient client = new HttpClient();
             var uri = "Json/userDetails?user="+ theId;
