@@ -31,16 +31,16 @@ namespace GarveVo
 
             this.ToolbarItems.Add(btnSearch);
 
-            var template2 = new DataTemplate(typeof(ImageCell));
-            template2.SetBinding(ImageCell.TextProperty, "AGENTNAME");
-            template2.SetValue(ImageCell.ImageSourceProperty, "iconContact.png");
+            var dataTemplate = new DataTemplate(typeof(ImageCell));
+            dataTemplate.SetBinding(ImageCell.TextProperty, "AGENTNAME");
+            dataTemplate.SetValue(ImageCell.ImageSourceProperty, "iconContact.png");
             listview = new ListView();
-            listview.ItemTemplate = template2;
+            listview.ItemTemplate = dataTemplate;
 
             listview.ItemTapped += (object sender, ItemTappedEventArgs e) =>
             {
-                var name = e.Item as Agent;
-                Navigation.PushAsync(new AgentDetailsPage(name.AGENTNAME));
+                var agent = e.Item as Agent;
+                Navigation.PushAsync(new AgentDetailsPage(agent.AGENTNAME));
             };
 
             SearchBar searchbar = new SearchBar
@@ -84,10 +84,10 @@ namespace GarveVo
                 else if (json == "null")
                 {
                     UserDialogs.Instance.Alert("Sorry, your user account might have been suspended. Please contact Example Transfers.");
-                    NavigationPage page2 = new NavigationPage(new LoginPage());
-                    page2.BarBackgroundColor = Color.FromHex("#0080cc");
-                    page2.BarTextColor = Color.White;
-                    App.Current.MainPage = page2;
+                    NavigationPage loginPage = new NavigationPage(new LoginPage());
+                    loginPage.BarBackgroundColor = Color.FromHex("#0080cc");
+                    loginPage.BarTextColor = Color.White;
+                    App.Current.MainPage = loginPage;
                 }
                 else
                 {

@@ -47,9 +47,9 @@ namespace GarveVo
             listview.ItemTapped += (sender, e) =>
             {
 
-                var agentDetails = e.Item as Driver;
+                var driver = e.Item as Driver;
 
-                Navigation.PushAsync(new DriverDetailsPage(agentDetails.SURNAME));
+                Navigation.PushAsync(new DriverDetailsPage(driver.SURNAME));
             };
 
             var searchbar = new SearchBar
@@ -135,12 +135,12 @@ namespace GarveVo
                 else
                 {
 
-                    var A = JArray.Parse(contents);
+                    var array = JArray.Parse(contents);
 
                     if (accountType == "Driver")
                     {
 
-                        foreach (var r in A)
+                        foreach (var r in array)
                         {
 
                             var datum = JObject.Parse(r.ToString());
@@ -162,7 +162,7 @@ namespace GarveVo
                     else
                     {
 
-                        foreach (var r in A)
+                        foreach (var r in array)
                         {
 
                             var datum = JObject.Parse(r.ToString());

@@ -30,7 +30,7 @@ namespace GarveVo
 
         string accountType = Application.Current.Properties["accountType"] as string;
 
-        List<User> driverList = new List<User>();
+        List<User> userList = new List<User>();
 
         public UsersListPage()
         {
@@ -134,7 +134,7 @@ namespace GarveVo
                             //here drivers can only see their own company's drivers
                             if (obj["COMPANY"].ToString() == "Contoso Coaches")
                             {
-                                driverList.Add(new User
+                                userList.Add(new User
                                 {
                                     SURNAME = obj["SURNAME"].ToString(),
                                     NAME = obj["NAME"].ToString(),
@@ -151,7 +151,7 @@ namespace GarveVo
                             JObject obj = JObject.Parse(t.ToString());
 
                             //admin can see everyone, period. no segregation of company
-                            driverList.Add(new User
+                            userList.Add(new User
                             {
                                 SURNAME = obj["SURNAME"].ToString(),
                                 NAME = obj["NAME"].ToString(),
@@ -161,7 +161,7 @@ namespace GarveVo
                         }
                     }
 
-                    listview.ItemsSource = driverList;
+                    listview.ItemsSource = userList;
                 }
             }
         }
@@ -172,11 +172,11 @@ namespace GarveVo
 
             if (string.IsNullOrWhiteSpace(filter))
             {
-                listview.ItemsSource = driverList;
+                listview.ItemsSource = userList;
             }
             else
             {
-                listview.ItemsSource = driverList.Where(x => x.NAMESURNAME.ToLower().Contains(filter.ToLower()));
+                listview.ItemsSource = userList.Where(x => x.NAMESURNAME.ToLower().Contains(filter.ToLower()));
             }
 
             listview.EndRefresh();
