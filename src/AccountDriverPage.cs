@@ -233,8 +233,6 @@ namespace GarveVo
 
         public async System.Threading.Tasks.Task<string> getNewText(string title, string detail)
         {
-            string newText = detail;
-
             var results = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(new PromptConfig
             {
                 Title = title,
@@ -242,8 +240,7 @@ namespace GarveVo
                 IsCancellable = true
             });
 
-            newText = results.Ok ? results.Text : detail;
-            return newText;
+            return results.Ok ? results.Text : detail;
         }
 
         protected override void OnAppearing()

@@ -118,8 +118,6 @@ namespace GarveVo
                 });
             }
 
-            var content = tableView;
-
 			updateBtn = new Button { Text = "Update", BackgroundColor = Color.FromHex("#cc001a"), TextColor = Color.White, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand};
 			updateBtn.CornerRadius = 0;
 			updateBtn.IsVisible = false;
@@ -129,7 +127,7 @@ namespace GarveVo
 				doUpdate(userID, cellName.Detail, cellSurname.Detail, cellEmail.Detail, cellPhone.Detail, cellCompany.Detail);
 			};
 
-			relativeLayout.Children.Add(content,
+			relativeLayout.Children.Add(tableView,
 			   Constraint.Constant(0),
 			   Constraint.Constant(0),
 			   Constraint.RelativeToParent((parent) =>
@@ -231,21 +229,14 @@ namespace GarveVo
 
 			}
 			else {
-				var N = JObject.Parse(contents);
+				var o = JObject.Parse(contents);
 
-				var id = (N["ID"]).ToString();
-				var firstname = (N["NAME"]).ToString();
-				var surname = (N["SURNAME"]).ToString();
-				var email = (N["EMAIL"]).ToString();
-				var phone = (N["PHONE"]).ToString();
-				var company = (N["COMPANY"]).ToString();
-
-				userID = id;
-				cellName.Detail = firstname;
-				cellSurname.Detail = surname;
-				cellEmail.Detail = email;
-				cellPhone.Detail = phone;
-				cellCompany.Detail = company;
+				userID = o["ID"].ToString();
+				cellName.Detail = o["NAME"].ToString();
+				cellSurname.Detail = o["SURNAME"].ToString();
+				cellEmail.Detail = o["EMAIL"].ToString();
+				cellPhone.Detail = o["PHONE"].ToString();
+				cellCompany.Detail = o["COMPANY"].ToString();
 			}
 		}
 
