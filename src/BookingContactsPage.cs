@@ -16,8 +16,7 @@ namespace GarveVo
             Title = "Contacts";
             var mainLayout = new StackLayout { Padding = new Thickness(0, 15, 0, 0) };
 
-            var remarkList = new List<string>();
-            remarkList = remarks.Split('(').ToList();
+            var remarkList = remarks.Split('(').ToList();
             remarkList.RemoveAll(str => string.IsNullOrEmpty(str));
 
             foreach (string chunk in remarkList)

@@ -7,7 +7,7 @@ namespace GarveVo
 {
 	public class BookingDetailsItineraryPage : ContentPage
 	{
-		public BookingDetailsItineraryPage(string Pickup, string PickupDetails, string Dropoff, string DropoffDeatails)
+		public BookingDetailsItineraryPage(string Pickup, string PickupDetails, string Dropoff, string DropoffDetails)
 		{
 			Title = "Itinerary";
 
@@ -48,12 +48,10 @@ namespace GarveVo
 			};
 
 			// Split the details string into lines
-			List<string> pickupDetailsList = new List<string>();
-			pickupDetailsList = PickupDetails.Split('>').ToList();
+			List<string> pickupDetailsList = PickupDetails.Split('>').ToList();
 			pickupDetailsList.RemoveAll(str => string.IsNullOrEmpty(str));
 
-			List<string> dropoffDetailsList = new List<string>();
-			dropoffDetailsList = DropoffDeatails.Split('>').ToList();
+			List<string> dropoffDetailsList = DropoffDetails.Split('>').ToList();
 			dropoffDetailsList.RemoveAll(str => string.IsNullOrEmpty(str));
 
 			// Construct page

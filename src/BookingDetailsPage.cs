@@ -192,8 +192,7 @@ namespace GarveVo
             grdContacts.Children.Add(btnContact, 1, 1);
 
             //Attachments
-            var allAttachs = new List<string>();
-            allAttachs = Attachments.Replace("files/uploads/", "").Split('>').ToList(); 
+            var allAttachs = Attachments.Replace("files/uploads/", "").Split('>').ToList(); 
             allAttachs.RemoveAll(string.IsNullOrEmpty);
             string attText = " files"; if (allAttachs.Count() == 1) { attText = " file"; } attText = allAttachs.Count() + attText;
 

@@ -134,11 +134,10 @@ namespace GarveVo
 		}
 
 		public string convertDate(DateTime theDate){
-			string fullyear = theDate.Year.ToString();
 			int intMonth = theDate.Month;
 			int intDay = theDate.Day;
 			string date = intDay.ToString();
-			string year = fullyear;
+			string year = theDate.Year.ToString();
 			String month = "";
 			switch (intMonth) {								
 			case 1:

@@ -30,8 +30,7 @@ namespace GarveVo
 
 			datepicker.Unfocused += (object sender, FocusEventArgs e) =>
 			{
-				var _date = datepicker.Date.ToString("dd-MMMM-yyyy");
-				btnDate.Text = _date;
+				btnDate.Text = datepicker.Date.ToString("dd-MMMM-yyyy");
 			};
 
 			btnDate.Clicked += (object sender, EventArgs e) =>

@@ -7,7 +7,7 @@ namespace GarveVo
 	{
 		public NameboardPage(string Name, string Logo)
 		{
-			var sub = new RelativeLayout();
+			var layout = new RelativeLayout();
 			var nameDisplay =Name.Replace("/","\n");
 			var logo = new Image
 			{
@@ -50,7 +50,7 @@ namespace GarveVo
 		  },
 			};
 			content.GestureRecognizers.Add(close);
-			sub.Children.Add(
+			layout.Children.Add(
 			content,
 			xConstraint: Constraint.Constant(0),
 			yConstraint: Constraint.Constant(0),
@@ -63,7 +63,7 @@ namespace GarveVo
 				return parent.Height;
 			})
 			);
-			sub.Children.Add(
+			layout.Children.Add(
 			   logo,
 			   xConstraint: Constraint.RelativeToParent((parent) =>
 			   {
@@ -79,7 +79,7 @@ namespace GarveVo
 				return parent.Height / 3.5;
 			})
 			 );
-			Content = sub;
+			Content = layout;
 		}
 	}
 }
