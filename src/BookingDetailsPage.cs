@@ -32,13 +32,13 @@ namespace GarveVo
             Title = "Journey";
             theStatus = Status;
 
-            ToolbarItem ti1 = new ToolbarItem(); ti1.Icon = "iconShare.png";
-            ti1.Order = ToolbarItemOrder.Primary;
-            ti1.Clicked += async (sender, e) => { 
+            ToolbarItem btnShare = new ToolbarItem(); btnShare.Icon = "iconShare.png";
+            btnShare.Order = ToolbarItemOrder.Primary;
+            btnShare.Clicked += async (sender, e) => { 
                 var action = await DisplayActionSheet("Share booking details by:", "Cancel", null, "E-mail","Text"); 
                 doSend(action, Ref, Pickupdate, Pickuptime, Type, Pickup, Pickupdetails, Dropoff, Dropoffdetails, Name, Pax, Vehicle, Driver, Remarks);
             };
-            ToolbarItems.Add(ti1);
+            ToolbarItems.Add(btnShare);
 
             Label lblRef = new Label { Text = Ref, TextColor = Color.White, FontSize = 18, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Center };
             lblStatus = new Label { Text = Status, TextColor = Color.White, FontSize = 12, HorizontalOptions = LayoutOptions.Center };
@@ -47,21 +47,21 @@ namespace GarveVo
                 Children = { lblRef, lblStatus }
             };
 
-            Label lbl1 = new Label { Text = "Time | Date", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl2 = new Label { Text = Pickuptime, TextColor = Color.FromHex("#cc0080"), FontAttributes = FontAttributes.Bold, FontSize = 24, HorizontalOptions = LayoutOptions.Start };
-            Label lbl3 = new Label { Text = Pickupdate, TextColor = Color.FromHex("#0090cc"), FontSize = 18, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.End };
+            Label lblTimeDateTitle = new Label { Text = "Time | Date", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblTime = new Label { Text = Pickuptime, TextColor = Color.FromHex("#cc0080"), FontAttributes = FontAttributes.Bold, FontSize = 24, HorizontalOptions = LayoutOptions.Start };
+            Label lblDate = new Label { Text = Pickupdate, TextColor = Color.FromHex("#0090cc"), FontSize = 18, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.End };
             Grid grdTimeDate = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) } }
             };
-            grdTimeDate.Children.Add(lbl1, 0, 0);
-            grdTimeDate.Children.Add(lbl2, 0, 1);
-            grdTimeDate.Children.Add(lbl3, 1, 1);
+            grdTimeDate.Children.Add(lblTimeDateTitle, 0, 0);
+            grdTimeDate.Children.Add(lblTime, 0, 1);
+            grdTimeDate.Children.Add(lblDate, 1, 1);
 
-            Label lbl4 = new Label { Text = "Passengers", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl5 = new Label { Text = Name, FontSize = 16, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start };
-            Label lbl6 = new Label { Text = Pax, FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex("#0080cc"), FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Image img1 = new Image { Source = "pax.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
+            Label lblPaxTitle = new Label { Text = "Passengers", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblName = new Label { Text = Name, FontSize = 16, FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Start };
+            Label lblPax = new Label { Text = Pax, FontAttributes = FontAttributes.Bold, TextColor = Color.FromHex("#0080cc"), FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Image imgPax = new Image { Source = "pax.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
             Grid grdPax = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (8, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) },
@@ -69,16 +69,16 @@ namespace GarveVo
                 }, 
                 GestureRecognizers = { new TapGestureRecognizer { Command = new Command (() => { Navigation.PushModalAsync(new NameboardPage(Name, Logo.ToLower())); }) }, }
             };
-            grdPax.Children.Add(lbl4, 0, 0);
-            grdPax.Children.Add(lbl5, 0, 1);
-            grdPax.Children.Add(img1, 3, 1);
-            grdPax.Children.Add(lbl6, 4, 1);
+            grdPax.Children.Add(lblPaxTitle, 0, 0);
+            grdPax.Children.Add(lblName, 0, 1);
+            grdPax.Children.Add(imgPax, 3, 1);
+            grdPax.Children.Add(lblPax, 4, 1);
 
-            Label lblPu = new Label { Text = "Journey details", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lblPu1 = new Label { Text = Pickup, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Label lblPu2 = new Label { Text = Pickupdetails, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
-            Label lblDo = new Label { Text = Dropoff, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Label lblDo1 = new Label { Text = Dropoffdetails, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
+            Label lblJourneyTitle = new Label { Text = "Journey details", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblPickup = new Label { Text = Pickup, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblPickupDetails = new Label { Text = Pickupdetails, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
+            Label lblDropoff = new Label { Text = Dropoff, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblDropoffDetails = new Label { Text = Dropoffdetails, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
             Grid grdItinerary = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto },
                     new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } 
@@ -92,11 +92,11 @@ namespace GarveVo
             Button btnMore = new Button { WidthRequest = 24, HeightRequest = 24, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
             btnMore.Text = "i"; btnMore.FontSize = 12; btnMore.TextColor = Color.White; btnMore.BackgroundColor = Color.FromHex("#0080cc");
             btnMore.Clicked += (sender, e) => { Navigation.PushAsync(new BookingDetailsItineraryPage(Pickup, Pickupdetails, Dropoff, Dropoffdetails)); };
-            grdItinerary.Children.Add(lblPu, 0, 0);
-            grdItinerary.Children.Add(lblPu1, 0, 1);
-            grdItinerary.Children.Add(lblPu2, 0, 2);
-            grdItinerary.Children.Add(lblDo, 0, 4);
-            grdItinerary.Children.Add(lblDo1, 0, 5);
+            grdItinerary.Children.Add(lblJourneyTitle, 0, 0);
+            grdItinerary.Children.Add(lblPickup, 0, 1);
+            grdItinerary.Children.Add(lblPickupDetails, 0, 2);
+            grdItinerary.Children.Add(lblDropoff, 0, 4);
+            grdItinerary.Children.Add(lblDropoffDetails, 0, 5);
             grdItinerary.Children.Add(vertline1, 1, 1);
             grdItinerary.Children.Add(vertline2, 1, 4);
             grdItinerary.Children.Add(dot1, 1, 1);
@@ -105,42 +105,42 @@ namespace GarveVo
             Grid.SetRowSpan(vertline1, 2);
             Grid.SetRowSpan(vertline2, 2);
 
-            Label lbl7 = new Label { Text = "Vehicle booked", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl8 = new Label { Text = Vehicle, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Label lbl9 = new Label { Text = getVehiclePax(Vehicle), FontSize = 16, TextColor = Color.FromHex("#0080cc"), HorizontalOptions = LayoutOptions.Start };
-            Label lbl10 = new Label { Text = getVehicleBags(Vehicle), FontSize = 16, TextColor = Color.FromHex("#0080cc"), HorizontalOptions = LayoutOptions.Start };
-            Image img2 = new Image { Source = "pax.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
-            Image img3 = new Image { Source = "luggage.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
+            Label lblVehicleBookedTitle = new Label { Text = "Vehicle booked", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblVehicle = new Label { Text = Vehicle, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblVehiclePax = new Label { Text = getVehiclePax(Vehicle), FontSize = 16, TextColor = Color.FromHex("#0080cc"), HorizontalOptions = LayoutOptions.Start };
+            Label lblVehicleBags = new Label { Text = getVehicleBags(Vehicle), FontSize = 16, TextColor = Color.FromHex("#0080cc"), HorizontalOptions = LayoutOptions.Start };
+            Image imgVehiclePax = new Image { Source = "pax.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
+            Image imgVehicleBags = new Image { Source = "luggage.png", HeightRequest = 25, HorizontalOptions = LayoutOptions.End };
             Grid grdVehicleBooked = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (8, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }, 
                     new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }
                 }
             };
-            grdVehicleBooked.Children.Add(lbl7, 0, 0);
-            grdVehicleBooked.Children.Add(lbl8, 0, 1);
-            grdVehicleBooked.Children.Add(img2, 1, 1);
-            grdVehicleBooked.Children.Add(lbl9, 2, 1);
-            grdVehicleBooked.Children.Add(img3, 3, 1);
-            grdVehicleBooked.Children.Add(lbl10, 4, 1);
+            grdVehicleBooked.Children.Add(lblVehicleBookedTitle, 0, 0);
+            grdVehicleBooked.Children.Add(lblVehicle, 0, 1);
+            grdVehicleBooked.Children.Add(imgVehiclePax, 1, 1);
+            grdVehicleBooked.Children.Add(lblVehiclePax, 2, 1);
+            grdVehicleBooked.Children.Add(imgVehicleBags, 3, 1);
+            grdVehicleBooked.Children.Add(lblVehicleBags, 4, 1);
 
-            Label lbl11 = new Label { Text = "Allocated Vehicle", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl12 = new Label { Text = getVehicleName(Vehicleprovided), FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Label lbl13 = new Label { Text = Vehiclereg, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            Image img4 = new Image { Source = getVehiclePhoto(Vehicleprovided), HeightRequest = 60, VerticalOptions = LayoutOptions.Center };
+            Label lblVehicleAllocatedTitle = new Label { Text = "Allocated Vehicle", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblVehicleAllocated = new Label { Text = getVehicleName(Vehicleprovided), FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblVehicleReg = new Label { Text = Vehiclereg, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Image imgVehicleAllocated = new Image { Source = getVehiclePhoto(Vehicleprovided), HeightRequest = 60, VerticalOptions = LayoutOptions.Center };
             Grid grdVehicleAllocated = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) } }
             };
-            grdVehicleAllocated.Children.Add(lbl11, 0, 0);
-            grdVehicleAllocated.Children.Add(lbl12, 0, 1);
-            grdVehicleAllocated.Children.Add(lbl13, 0, 2);
-            grdVehicleAllocated.Children.Add(img4, 1, 1);
-            Grid.SetRowSpan(img4, 2);
+            grdVehicleAllocated.Children.Add(lblVehicleAllocatedTitle, 0, 0);
+            grdVehicleAllocated.Children.Add(lblVehicleAllocated, 0, 1);
+            grdVehicleAllocated.Children.Add(lblVehicleReg, 0, 2);
+            grdVehicleAllocated.Children.Add(imgVehicleAllocated, 1, 1);
+            Grid.SetRowSpan(imgVehicleAllocated, 2);
 
-            Label lbl14 = new Label { Text = "Driver", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl15 = new Label { Text = Driver, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
-            if ((accountType == "Operator") || (accountType == "Guest")) { lbl15.Text = "Allocated"; }
+            Label lblDriverTitle = new Label { Text = "Driver", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblDriver = new Label { Text = Driver, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            if ((accountType == "Operator") || (accountType == "Guest")) { lblDriver.Text = "Allocated"; }
             Button btnDriverContact = new Button {Text="Contact",TextColor = Color.White,
                                                   Image = "iconPhone.png", BackgroundColor = Color.FromHex("#cc4c00"), 
                                                   HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10,0,10,0)
@@ -151,12 +151,12 @@ namespace GarveVo
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }
                 }
             };
-            grdDriver.Children.Add(lbl14, 0, 0);
-            grdDriver.Children.Add(lbl15, 0, 1);
+            grdDriver.Children.Add(lblDriverTitle, 0, 0);
+            grdDriver.Children.Add(lblDriver, 0, 1);
             if (Driver!="") { grdDriver.Children.Add(btnDriverContact, 1, 1); }
 
-            Label lbl16 = new Label { Text = "Tour Operator", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl17 = new Label { Text = Agent, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblAgentTitle = new Label { Text = "Tour Operator", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblAgent = new Label { Text = Agent, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
             Button btnAgentContact = new Button {Text="Contact",TextColor = Color.White,
                                                   Image = "iconPhone.png", BackgroundColor = Color.FromHex("#cc4c00"), 
                                                   HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10,0,10,0)
@@ -167,16 +167,15 @@ namespace GarveVo
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }
                 }
             };
-            grdAgent.Children.Add(lbl16, 0, 0);
-            grdAgent.Children.Add(lbl17, 0, 1);
+            grdAgent.Children.Add(lblAgentTitle, 0, 0);
+            grdAgent.Children.Add(lblAgent, 0, 1);
             grdAgent.Children.Add(btnAgentContact, 1, 1);
 
-            Label lbl18 = new Label { Text = "Available contacts", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            string searchStrL = Remarks;
-            int phCount = searchStrL.Count(x => x == '(');
+            Label lblContactsTitle = new Label { Text = "Available contacts", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            int phCount = Remarks.Count(x => x == '(');
             string phText = phCount + " phone number";
             if (phCount > 1) { phText = phText + "s"; } 
-            Label lbl19 = new Label { Text = phText, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblContacts = new Label { Text = phText, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
             Button btnContact = new Button {Text="Contact",TextColor = Color.White,
                                             Image = "iconPhone.png", BackgroundColor = Color.FromHex("#cc4c00"),
                                             HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10,0,10,0)
@@ -187,8 +186,8 @@ namespace GarveVo
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }
                 }
             };
-            grdContacts.Children.Add(lbl18, 0, 0);
-            grdContacts.Children.Add(lbl19, 0, 1);
+            grdContacts.Children.Add(lblContactsTitle, 0, 0);
+            grdContacts.Children.Add(lblContacts, 0, 1);
             grdContacts.Children.Add(btnContact, 1, 1);
 
             //Attachments
@@ -196,8 +195,8 @@ namespace GarveVo
             allAttachs.RemoveAll(string.IsNullOrEmpty);
             string attText = " files"; if (allAttachs.Count() == 1) { attText = " file"; } attText = allAttachs.Count() + attText;
 
-            Label lblAtt = new Label { Text = "Signs and Attachments", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lblAtt1 = new Label { Text = attText, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
+            Label lblAttachsTitle = new Label { Text = "Signs and Attachments", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblAttachs = new Label { Text = attText, FontSize = 16, HorizontalOptions = LayoutOptions.Start };
             Button btnOpenAtt = new Button {Text="Open",TextColor = Color.White, BackgroundColor = Color.FromHex("#cc4c00"),
                 HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10,0,10,0)
             };
@@ -211,18 +210,18 @@ namespace GarveVo
                 ColumnDefinitions = { new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }
                 }
             };
-            grdAttachs.Children.Add(lblAtt, 0, 0);
-            grdAttachs.Children.Add(lblAtt1, 0, 1);
+            grdAttachs.Children.Add(lblAttachsTitle, 0, 0);
+            grdAttachs.Children.Add(lblAttachs, 0, 1);
             grdAttachs.Children.Add(btnOpenAtt, 1, 1);
 
-            Label lbl20 = new Label { Text = "Remarks", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
-            Label lbl21 = new Label { Text = Remarks, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
+            Label lblRemarksTitle = new Label { Text = "Remarks", TextColor = Color.Gray, FontSize = 10, HorizontalOptions = LayoutOptions.Start };
+            Label lblRemarks = new Label { Text = Remarks, FontSize = 12, HorizontalOptions = LayoutOptions.Start };
             Grid grdRemarks = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10, 10),
                 RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } }, 
                 ColumnDefinitions = {   new ColumnDefinition { Width = new GridLength (2, GridUnitType.Star) } }
             };
-            grdRemarks.Children.Add(lbl20, 0, 0);
-            grdRemarks.Children.Add(lbl21, 0, 1);
+            grdRemarks.Children.Add(lblRemarksTitle, 0, 0);
+            grdRemarks.Children.Add(lblRemarks, 0, 1);
 
             var btnDetails = new Button { HorizontalOptions = LayoutOptions.FillAndExpand, BackgroundColor = Color.FromHex("#cc0080"), TextColor = Color.White, Text = "View Booking" };
             btnDetails.Clicked += (sender, e) =>
