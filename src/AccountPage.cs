@@ -159,7 +159,7 @@ namespace GarveVo
 
 		public async System.Threading.Tasks.Task<string> getNewText(string title, string detail)
 		{
-			var newText = await UserDialogs.Instance.PromptAsync(new PromptConfig
+			var result = await UserDialogs.Instance.PromptAsync(new PromptConfig
 			{
 				Title = title,
 				Text = detail,
@@ -167,7 +167,7 @@ namespace GarveVo
 
 			});
 
-			return newText.Ok ? newText.Text : detail;
+			return result.Ok ? result.Text : detail;
 		}
 
 		protected override void OnAppearing()

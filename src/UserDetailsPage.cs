@@ -316,7 +316,7 @@ namespace GarveVo
 
         void OnCopySurname(object sender, EventArgs e)
         {
-            copyToClipboard(cellSurname.Detail); ;
+            copyToClipboard(cellSurname.Detail);
         }
 
         void OnCopyEmail(object sender, EventArgs e)
@@ -341,7 +341,7 @@ namespace GarveVo
 
         void OnCopyAccess(object sender, EventArgs e)
         {
-            copyToClipboard(cellAccess.Detail); ;
+            copyToClipboard(cellAccess.Detail);
         }
     }
 }
